@@ -1,0 +1,30 @@
+using caldaZo.library.models;
+using caldaZo.library.models.pub;
+using caldaZo.library.requests;
+using caldaZo.library.returnModels;
+using caldaZo.public_global.enums;
+using caldaZo.public_global.functions;
+using caldaZo.resources.localization;
+using Newtonsoft.Json;
+using Plugin.Connectivity;
+using System.Collections.Generic;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using static caldaZo.library.requests.itemRequests;
+
+namespace caldaZo.pages
+{
+    /// <summary>
+    /// Plain data holder for the user's listings screen; both values are set independently, so the
+    /// count is not derived from the list here.
+    /// </summary>
+    public class MyItemsObj
+    {
+        public List<ItemListerPublic> items { set; get; }
+        /// <summary>
+        /// Holds a separate count of still-available items, which may differ from items.Count.
+        /// </summary>
+        public int availableItemsCount { set; get; }
+    }
+}
