@@ -1,6 +1,6 @@
 using Xamarin.Forms;
 
-namespace caldaZo.components
+namespace caldaZo.Common.components
 {
     /// <summary>
     /// Exists as its own type so platform renderers can target it.

@@ -1,19 +1,19 @@
-using caldaZo.library.models;
-using caldaZo.library.models.pub;
-using caldaZo.library.requests;
-using caldaZo.library.returnModels;
-using caldaZo.public_global.enums;
-using caldaZo.public_global.functions;
-using caldaZo.resources.localization;
+using caldaZo.Common.library.models;
+using caldaZo.Common.library.models.pub;
+using caldaZo.Common.library.requests;
+using caldaZo.Common.library.returnModels;
+using caldaZo.Common.public_global.enums;
+using caldaZo.Common.public_global.functions;
+using caldaZo.Common.resources.localization;
 using Newtonsoft.Json;
 using Plugin.Connectivity;
 using System.Collections.Generic;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static caldaZo.library.requests.itemRequests;
+using static caldaZo.Common.library.requests.itemRequests;
 
-namespace caldaZo.pages
+namespace caldaZo.Common.pages
 {
     /// <summary>
     /// Plain data holder for the user's listings screen; both values are set independently, so the

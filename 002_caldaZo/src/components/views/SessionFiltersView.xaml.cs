@@ -1,18 +1,18 @@
 using System;
 using System.Collections.Generic;
-using caldaZo.library.models;
+using caldaZo.Common.library.models;
 using System.Threading.Tasks;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using caldaZo.resources;
-using caldaZo.library.logic;
+using caldaZo.Common.resources;
+using caldaZo.Common.library.logic;
 using Newtonsoft.Json;
-using caldaZo.components.elements;
+using caldaZo.Common.components.elements;
 using System.Net.Http;
 using System.Collections.ObjectModel;
 
-namespace caldaZo.components.views
+namespace caldaZo.Common.components.views
 {
 	/// <summary>
 	/// Screen for choosing session-list paging and filters; call Init before showing it, since the

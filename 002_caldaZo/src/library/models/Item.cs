@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using caldaZo.library.helpers;
+using caldaZo.Common.library.helpers;
 
-namespace caldaZo.library.models
+namespace caldaZo.Common.library.models
 {
     /// <summary>
     /// Contains Item information for this auction.

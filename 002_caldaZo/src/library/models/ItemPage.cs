@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using caldaZo.library.models.pub;
+using caldaZo.Common.library.models.pub;
 
-namespace caldaZo.library.models
+namespace caldaZo.Common.library.models
 {
     /// <summary>
     /// Flat view of one lot page. The Winning* members have no getter: they can only be written,

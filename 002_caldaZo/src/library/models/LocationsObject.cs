@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace caldaZo.library.models
+namespace caldaZo.Common.library.models
 {
     /// <summary>
     /// Holds a list of Location entries. The list is null until it is assigned.

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
-using caldaZo.library.models.pub;
+using caldaZo.Common.library.models.pub;
 
-namespace caldaZo.library.models
+namespace caldaZo.Common.library.models
 {
     /// <summary>
     /// availableItemsCount and totalItems are kept as given. They are not worked out from items.

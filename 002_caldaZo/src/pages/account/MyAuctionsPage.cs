@@ -3,15 +3,15 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Net.Http;
 using System.Threading.Tasks;
-using caldaZo.library.logic;
-using caldaZo.library.models.pub;
-using caldaZo.resources;
-using caldaZo.components.views;
+using caldaZo.Common.library.logic;
+using caldaZo.Common.library.models.pub;
+using caldaZo.Common.resources;
+using caldaZo.Common.components.views;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 using System.Windows.Input;
 
-namespace caldaZo.pages.account
+namespace caldaZo.Common.pages.account
 {
     public class MyAuctionsPage : ContentPageExtendedView
     {
