@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using DLToolkit.Forms.Controls;
 using caldaZo.Common.components.interfaces;
-using caldaZo.Common.components.settings;
 using caldaZo.Common.library.models;
 using caldaZo.Common.library.models.pub;
-using caldaZo.Common.library.storage;
 using caldaZo.Common.resources;
 using caldaZo.Common.pages;
 using Newtonsoft.Json;
@@ -13,9 +11,9 @@ using Plugin.FirebasePushNotification;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Convert = System.Convert;
+using ItemPage = caldaZo.Common.pages.ItemPage;
 using caldaZo.Common.library.logic;
 using Refractored.XamForms.PullToRefresh;
-using caldaZo.Common.components.content;
 using Xamarin.Forms.Internals;
 
 namespace caldaZo.Common

@@ -5,13 +5,10 @@ using Plugin.Share.Abstractions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using caldaZo.Common.components.controls;
 using caldaZo.Common.components.interfaces;
-using caldaZo.Common.components.markup;
 using caldaZo.Common.library.logic;
 using caldaZo.Common.pages;
 using caldaZo.Common.pages.account;
-using caldaZo.Common.pages.auction;
 
 namespace caldaZo.Common
 {
@@ -179,7 +176,7 @@ namespace caldaZo.Common
         /// <summary>
         /// args must match a constructor of targetType; null selects the parameterless one.
         /// </summary>
-        public void NavigateTo(Type targetType, object[] args = null)
+        public void NavigateTo(Type targetType, params object[] args)
         {
             Detail = new NavigationPage((Page)Activator.CreateInstance(targetType, args));
             IsPresented = false;

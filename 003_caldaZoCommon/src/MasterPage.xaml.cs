@@ -1,10 +1,8 @@
 using Plugin.Share;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using caldaZo.Common.components.controls;
 using caldaZo.Common.pages;
 using caldaZo.Common.pages.account;
-using caldaZo.Common.pages.auction;
 
 namespace caldaZo.Common
 {

@@ -1,17 +1,11 @@
 using caldaZo.Common.library.models;
 using caldaZo.Common.library.models.pub;
-using caldaZo.Common.library.requests;
-using caldaZo.Common.library.returnModels;
-using caldaZo.Common.public_global.enums;
-using caldaZo.Common.public_global.functions;
-using caldaZo.Common.resources.localization;
 using Newtonsoft.Json;
 using Plugin.Connectivity;
 using System.Collections.Generic;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static caldaZo.Common.library.requests.itemRequests;
 
 namespace caldaZo.Common.pages
 {

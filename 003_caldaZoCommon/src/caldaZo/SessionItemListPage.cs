@@ -13,8 +13,8 @@ namespace caldaZo
     using caldaZo.Common.components.views;
     using caldaZo.Common.library.logic;
     using caldaZo.Common.library.models;
-    using caldaZo.Common.library.models.BiddingState;
-    using caldaZo.Common.library.models.Item;
+    using static caldaZo.Common.library.models.BiddingState;
+    using static caldaZo.Common.library.models.Item;
     using caldaZo.Common.library.models.pub;
     using caldaZo.Common.library.utility;
     using caldaZo.Common.pages;

@@ -4,7 +4,6 @@ using Newtonsoft.Json;
 using System.Net.Http;
 using Xamarin.Forms;
 using caldaZo.Common.components;
-using caldaZo.Common.components.pages;
 using System.Collections.Generic;
 using caldaZo.Common.resources;
 using caldaZo.Common.library.logic;

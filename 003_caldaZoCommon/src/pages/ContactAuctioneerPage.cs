@@ -12,9 +12,7 @@ using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 using System.Net.Http;
 
-using caldaZo.Common.models.application;
 using Newtonsoft.Json;
-using caldaZo.Common.models.viewbinding;
 
 namespace caldaZo.Common.pages
 {
@@ -32,7 +30,7 @@ namespace caldaZo.Common.pages
         /// Parameters contain appropriate auctioneer and auction/session/item IDs.
         /// Values are supplied by previous page.
         /// </summary>
-        public ContactAuctioneerPage(string auctioneerName,int auctioneerID,int? auctionID,int? sessionID,int? itemID)
+        public ContactAuctioneerPage(string auctioneerName,int auctioneerID,int? auctionID = null,int? sessionID = null,int? itemID = null)
         {
             //Temporary objects, to be used later.
             _activityIndicator = new ActivityIndicator() { IsRunning=true,IsVisible=false};

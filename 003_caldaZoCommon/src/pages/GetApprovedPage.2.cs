@@ -5,7 +5,6 @@ using caldaZo.Common.components.elements.behaviors;
 using caldaZo.Common.components.views;
 using caldaZo.Common.library.models;
 using caldaZo.Common.library.models.pub;
-using caldaZo.Common.library.services.requests;
 using caldaZo.Common.library.utility;
 using caldaZo.Common.resources;
 using Xamarin.Forms;

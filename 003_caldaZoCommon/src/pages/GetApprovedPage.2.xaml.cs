@@ -1,6 +1,5 @@
 using caldaZo.Common.library.models;
 using caldaZo.Common.library.models.pub;
-using caldaZo.Common.library.services.business;
 using System;
 using System.Collections.Generic;
 using System.Linq;

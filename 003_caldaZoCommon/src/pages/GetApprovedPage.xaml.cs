@@ -9,6 +9,7 @@ using caldaZo.Common.library.utility;
 using caldaZo.Common.resources;
 using Newtonsoft.Json;
 using Xamarin.Essentials;
+using Location = caldaZo.Common.library.models.Location;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

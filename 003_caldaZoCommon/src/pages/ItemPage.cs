@@ -13,7 +13,7 @@ using System.Threading;
 using Refractored.XamForms.PullToRefresh;
 using caldaZo.Common.library.models;
 using caldaZo.Common.components.views;
-using caldaZo.Common.library.models.SessionDetails;
+using static caldaZo.Common.library.models.SessionDetails;
 using System.Collections.Generic;
 using System.Windows.Input;
 using Plugin.Share;

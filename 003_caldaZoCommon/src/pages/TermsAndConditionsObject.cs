@@ -1,10 +1,5 @@
-using ZennoTo.Helpers;
-using ZennoTo.Pages;
 using caldaZo;
-using caldaZo.Common.interfaces;
 using caldaZo.Common.library.utility;
-using caldaZo.Common.models.dynamic;
-using caldaZo.Common.models.generic;
 using caldaZo.Common.pages;
 using caldaZo.Common.resources;
 using Newtonsoft.Json;

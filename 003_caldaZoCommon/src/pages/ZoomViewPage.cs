@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using caldaZo.Common.components.elements;
-using caldaZo.Common.library.auth;
 using caldaZo.Common.library.utility;
 using caldaZo.Common.resources;
 using Plugin.Share;

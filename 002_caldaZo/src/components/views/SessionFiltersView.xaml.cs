@@ -9,6 +9,7 @@ using caldaZo.Common.resources;
 using caldaZo.Common.library.logic;
 using Newtonsoft.Json;
 using caldaZo.Common.components.elements;
+using caldaZo.Common.pages;
 using System.Net.Http;
 using System.Collections.ObjectModel;
 
@@ -31,6 +32,7 @@ namespace caldaZo.Common.components.views
 		private int? categoryID = null;
 		private int? countryID = null;
 		private int? auctionSessionTypeID = null;
+		private string city = null;
 		private SessionFiltersResult filtersResult;
 
 		#region UI Elements
@@ -67,8 +69,9 @@ namespace caldaZo.Common.components.views
 		/// <param name="categoryID"></param>
 		/// <param name="countryID"></param>
 		/// <param name="auctionSessionTypeID"></param>
+		/// <param name="city"></param>
 		/// <returns></returns>
-		public async Task<bool> Init(int page, int perPage, int totalItems, bool isCurrent, int? auctioneerID, int? categoryID, int? countryID, int? auctionSessionTypeID)
+		public async Task<bool> Init(int page, int perPage, int totalItems, bool isCurrent, int? auctioneerID, int? categoryID, int? countryID, int? auctionSessionTypeID, string city)
 		{
 			// set member vars to sending vars
 			currentPage = page;
@@ -79,6 +82,7 @@ namespace caldaZo.Common.components.views
 			this.categoryID = categoryID;
 			this.countryID = countryID;
 			this.auctionSessionTypeID = auctionSessionTypeID;
+			this.city = city;
 			// The UI is built only after a successful load with a result. On false, the caller
 			// should not show this page.
 			bool success = await loadData();
@@ -123,7 +127,8 @@ namespace caldaZo.Common.components.views
 
 				try {
 					HttpResponseMessage response = await Api.SendRequestAsync(HttpMethod.Get, App.ApplicationSetting.AppEndpoints.CommonAPI + Endpoints.Session_GetFilters, new Dictionary<string, object> {
-						{ "ic", isCurrent}
+						{ "ic", isCurrent},
+						{ "ci", city }
 					});
 
 					// A non-success status falls through to the final return false without

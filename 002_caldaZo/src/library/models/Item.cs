@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using caldaZo.Common.library.helpers;
 
 namespace caldaZo.Common.library.models
 {
@@ -166,17 +165,20 @@ namespace caldaZo.Common.library.models
         /// </summary>
         public enum ItemsListSortOrder
         {
-            LotAsc = 1,
+            LotAscending = 1,
 
-            LotDesc = 2,
-            StartPriceAsc = 3,
-            StartPriceDesc = 4,
-            EstimatesAsc = 5,
-            EstimatesDesc = 6,
-            BidAmountAsc = 7,
-            BidAmountDesc = 8,
-            EndingTimeAsc = 13,
-            EndingTimeDesc = 14,
+            LotDescending = 2,
+            StartPriceAscending = 3,
+            StartPriceDescending = 4,
+            EstimatedPriceAscending = 5,
+            EstimatedPriceDescending = 6,
+            BidAmountAscending = 7,
+            BidAmountDescending = 8,
+            TimeEndingAscending = 13,
+            TimeEndingDescending = 14,
+            // The order a timed session's list starts in: by time left, soonest to close first. It is
+            // TimeEndingAscending under another name, so the sort picker, keyed by value, shows it.
+            TimeLeftOpenFirst = 13,
         }
     }
 }

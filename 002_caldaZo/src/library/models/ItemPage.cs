@@ -181,8 +181,13 @@ namespace caldaZo.Common.library.models
         public class ItemMediaUrl
         {
             public string URL { get; set; }
-            public int ContentType { get; set; }
+            /// <summary>
+            /// Kind of media, e.g. "image/jpeg", "video" or "youtube"; the gallery tells images
+            /// from videos by what it contains.
+            /// </summary>
+            public string ContentType { get; set; }
             public int DisplayOrder { get; set; }
+            public DateTime DateCreated { get; set; }
         }
 
         public class GroupedItemInfo

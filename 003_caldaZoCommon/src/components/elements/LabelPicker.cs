@@ -110,5 +110,34 @@ namespace caldaZo.Common.components.elements
                 Picker.Focus();
             }
         }
+
+        public LabelPicker()
+        {
+            _text = new Label()
+            {
+                Style = _textStyle,
+                FontSize = Device.RuntimePlatform == Device.iOS ? 13 : 14,
+                WidthRequest = 100,
+                TextColor = Color.Black
+            };
+            Picker = new BasePicker()
+            {
+                VerticalOptions = LayoutOptions.CenterAndExpand,
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                WidthRequest = 150,
+                TextColor = Color.Black
+            };
+            HorizontalOptions = LayoutOptions.Center;
+            Margin = new Thickness(0, 2, 5, 2);
+            Orientation = StackOrientation.Horizontal;
+
+            Children.Add(_text);
+            Children.Add(Picker);
+
+            _text.GestureRecognizers.Add(new TapGestureRecognizer()
+            {
+                Command = new Command(FocusControl)
+            });
+        }
     }
 }

@@ -24,6 +24,7 @@ namespace caldaZo.Common.components.elements
             image = -1,
             youtube = 1,
             video = 0,
+            vimeo = 2,
         }
         public MediaGalleryScroller(ItemPagePublic itemDetails)
         {

@@ -1,5 +1,4 @@
 using caldaZo.Common.components.interfaces;
-using caldaZo.Common.components.controls;
 using caldaZo.Common.components.elements;
 using caldaZo.Common.library.logic;
 using caldaZo.Common.resources;

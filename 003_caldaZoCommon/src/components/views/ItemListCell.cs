@@ -5,7 +5,7 @@ using caldaZo.Common.components.elements;
 using caldaZo.Common.components.interfaces;
 using caldaZo.Common.library.logic;
 using caldaZo.Common.library.models.pub;
-using caldaZo.Common.library.models.SessionDetails;
+using static caldaZo.Common.library.models.SessionDetails;
 using caldaZo.Common.pages;
 using caldaZo.Common.resources;
 using System.Net.Http;

@@ -1,0 +1,134 @@
+// Stand-in for Plugin.FirebasePushNotification (the FirebasePushNotification plugin, not served
+// here): the phone's push-notification service. On a phone Firebase raises these events; here the
+// head or a test raises them through FirebasePushNotificationManager's Raise methods.
+using System;
+using System.Collections.Generic;
+
+namespace Plugin.FirebasePushNotification
+{
+    public class FirebasePushNotificationTokenEventArgs : EventArgs
+    {
+        public FirebasePushNotificationTokenEventArgs(string token)
+        {
+            Token = token;
+        }
+
+        public string Token { get; }
+    }
+
+    public class FirebasePushNotificationResponseEventArgs : EventArgs
+    {
+        public FirebasePushNotificationResponseEventArgs(IDictionary<string, object> data)
+        {
+            Data = data;
+        }
+
+        /// <summary>
+        /// The notification's data payload.
+        /// </summary>
+        public IDictionary<string, object> Data { get; }
+    }
+
+    public class FirebasePushNotificationDataEventArgs : EventArgs
+    {
+        public FirebasePushNotificationDataEventArgs(IDictionary<string, object> data)
+        {
+            Data = data;
+        }
+
+        public IDictionary<string, object> Data { get; }
+    }
+
+    public interface IFirebasePushNotification
+    {
+        /// <summary>
+        /// Subscribes this device to a topic's notifications.
+        /// </summary>
+        void Subscribe(string topic);
+
+        /// <summary>
+        /// The device's push token changed.
+        /// </summary>
+        event EventHandler<FirebasePushNotificationTokenEventArgs> OnTokenRefresh;
+
+        /// <summary>
+        /// The user opened a notification.
+        /// </summary>
+        event EventHandler<FirebasePushNotificationResponseEventArgs> OnNotificationOpened;
+
+        /// <summary>
+        /// The user dismissed a notification.
+        /// </summary>
+        event EventHandler<FirebasePushNotificationDataEventArgs> OnNotificationDeleted;
+    }
+
+    /// <summary>
+    /// The push service of this machine: keeps the subscribed topics and raises the events that a
+    /// phone's Firebase service would.
+    /// </summary>
+    public class FirebasePushNotificationManager : IFirebasePushNotification
+    {
+        internal static readonly FirebasePushNotificationManager Instance = new FirebasePushNotificationManager();
+
+        private readonly List<string> subscribedTopics = new List<string>();
+
+        public event EventHandler<FirebasePushNotificationTokenEventArgs> OnTokenRefresh;
+        public event EventHandler<FirebasePushNotificationResponseEventArgs> OnNotificationOpened;
+        public event EventHandler<FirebasePushNotificationDataEventArgs> OnNotificationDeleted;
+
+        /// <summary>
+        /// The topics the app has subscribed to.
+        /// </summary>
+        public static IReadOnlyList<string> SubscribedTopics
+        {
+            get
+            {
+                lock (Instance.subscribedTopics)
+                {
+                    return Instance.subscribedTopics.ToArray();
+                }
+            }
+        }
+
+        public void Subscribe(string topic)
+        {
+            lock (subscribedTopics)
+            {
+                if (!subscribedTopics.Contains(topic))
+                {
+                    subscribedTopics.Add(topic);
+                }
+            }
+            Console.WriteLine($"[push] subscribed to {topic}");
+        }
+
+        /// <summary>
+        /// The push service hands the device a new token.
+        /// </summary>
+        public static void RaiseTokenRefresh(string token)
+        {
+            Instance.OnTokenRefresh?.Invoke(Instance, new FirebasePushNotificationTokenEventArgs(token));
+        }
+
+        /// <summary>
+        /// The user opens a notification carrying <paramref name="data"/>.
+        /// </summary>
+        public static void RaiseNotificationOpened(IDictionary<string, object> data)
+        {
+            Instance.OnNotificationOpened?.Invoke(Instance, new FirebasePushNotificationResponseEventArgs(data));
+        }
+
+        /// <summary>
+        /// The user dismisses a notification carrying <paramref name="data"/>.
+        /// </summary>
+        public static void RaiseNotificationDeleted(IDictionary<string, object> data)
+        {
+            Instance.OnNotificationDeleted?.Invoke(Instance, new FirebasePushNotificationDataEventArgs(data));
+        }
+    }
+
+    public static class CrossFirebasePushNotification
+    {
+        public static IFirebasePushNotification Current => FirebasePushNotificationManager.Instance;
+    }
+}
