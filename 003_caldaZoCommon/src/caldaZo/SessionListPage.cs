@@ -91,7 +91,7 @@ namespace caldaZo
         {
             if (!caldaZo.Common.App.VersionChecked && ! await Common.library.logic.Api.CheckVersion())
             {
-                Content = new Common.components.views.ErrorView(this);
+                Content = errorView;
                 return;
             }
             caldaZo.Common.App.VersionChecked = true;
