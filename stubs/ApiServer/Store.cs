@@ -8,7 +8,7 @@ using System.Text.Json.Serialization;
 
 namespace caldaZo.ApiServer;
 
-public class Store
+public partial class Store
 {
     public readonly object Sync = new object();
 
