@@ -1,6 +1,5 @@
 // Stand-in for the auction site's API (which cannot be had): auctioneers and auction terms.
 // Auctioneer_GetDetails GET /api/auctioneers/{auctioneerID} -> AuctioneerPublic (404 if none)
-// Auctioneer_GetList    GET /api/auctioneers                -> [AuctioneerPublicMinimal]
 // Auctions_Policy       GET /api/auctions/{auctionID}/policy -> { auctionTitle, auctioneerName, auctionTerms } (404 if none)
 using System.Text.Json.Nodes;
 
@@ -18,15 +17,6 @@ public static partial class ApiEndpoints
             {
                 var a = store.Auctioneer(auctioneerID);
                 return a == null ? Views.NotFound("Auctioneer") : Views.Json(Views.AuctioneerPublic(store, a));
-            }
-        });
-
-        api.MapGet("/auctioneers", () =>
-        {
-            lock (store.Sync)
-            {
-                return Views.Json(new JsonArray(store.Auctioneers.OrderBy(a => a.Name)
-                    .Select(a => (JsonNode)Views.AuctioneerMinimal(store, a)).ToArray()));
             }
         });
 

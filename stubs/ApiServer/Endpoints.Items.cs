@@ -1,12 +1,11 @@
 // Stand-in for the auction site's API (which cannot be had): a session's items and item pages.
 // Auctions_GetSessionItemList GET /api/auctions/{auctionID}/items   args sessionId, p, ps, so
 //   -> SessionDetails { auction: AuctionPublic, items: [ItemListerPublic], availableItemsCount,
-//      totalItems, PreAuctionPeriod, PreAuctionPeriodDate, PreAuctionPeriodHidesItems,
-//      isNowBeforePreAuctionPeriod, NextPrevData: { CompactItems } }
+//      totalItems, PreAuctionPeriod, PreAuctionPeriodHidesItems, NextPrevData: { CompactItems } }
+//      (the app works out isNowBeforePreAuctionPeriod and PreAuctionPeriodDate itself)
 // Items_FindByLot      GET /api/items/findbylot   args aus (session), ps, lot, so
 //   -> { ItemID, PageNumber }; an unknown lot answers ItemID 0 ("Not Found" in the app)
 // Items_Refresh        GET /api/items/refresh?ids=1&ids=2 -> [ItemListerPublic]
-// Items_GetDetails     GET /api/items/{itemID}        -> ItemListerPublic (404 if none)
 // Items_GetPageDetails GET /api/items/{itemID}/page   -> { details: ItemPagePublic, bidder: BidderPublic or null }
 using System.Text.Json.Nodes;
 
@@ -46,9 +45,7 @@ public static partial class ApiEndpoints
                     ["availableItemsCount"] = items.Count,
                     ["totalItems"] = store.ItemsOf(s).Count(),
                     ["PreAuctionPeriod"] = s.PreAuctionPeriod,
-                    ["PreAuctionPeriodDate"] = store.LocalTime(auction, s.StartUtc.AddSeconds(-(s.PreAuctionPeriod ?? 0))),
                     ["PreAuctionPeriodHidesItems"] = s.PreAuctionPeriodHidesItems,
-                    ["isNowBeforePreAuctionPeriod"] = store.IsNowBeforePreAuctionPeriod(s),
                     ["NextPrevData"] = Views.CompactItems(items),
                 });
             }
@@ -83,15 +80,6 @@ public static partial class ApiEndpoints
                 var ids = a.All("ids").SelectMany(v => v.Split(',', '&')).Select(v => int.TryParse(v.Replace("ids=", ""), out var id) ? id : 0);
                 return Views.Json(new JsonArray(ids.Distinct().Select(store.Item).Where(i => i != null)
                                                    .Select(i => (JsonNode)Views.ItemLister(store, i, user)).ToArray()));
-            }
-        });
-
-        api.MapGet("/items/{itemID:int}", (HttpContext ctx, int itemID) =>
-        {
-            lock (store.Sync)
-            {
-                var i = store.Item(itemID);
-                return i == null ? Views.NotFound("Item") : Views.Json(Views.ItemLister(store, i, store.UserFrom(ctx)));
             }
         });
 

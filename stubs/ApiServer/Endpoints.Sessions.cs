@@ -1,7 +1,7 @@
 // Stand-in for the auction site's API (which cannot be had): auction sessions.
 // Session_GetList     GET /api/sessions   args p, ps, ic (upcoming/past), ae, ca, lo, at, ci
 //   -> { sessions: [AuctionSessionPublicMinimal], availableSessionsCount }
-// Session_GetFilters  GET /api/sessions/filters   args ic
+// Session_GetFilters  GET /api/sessions/filters   args ic, ci (the city picked)
 //   -> { AuctioneerResults, CategoryResults, CountryLocationResults, CurrencyResults, SessionTypeResults }
 // city filter         GET /cityfilter  -> { CustomSessionFilters: [{ DisplayText, CountryLocationID, CityName }] }
 // Sessions_GetDetails GET /api/sessions/{sessionID} -> AuctionSessionPublicMinimal (404 if none)
@@ -50,7 +50,9 @@ public static partial class ApiEndpoints
             lock (store.Sync)
             {
                 bool current = a.Bool("ic") ?? true;
-                var sessions = store.Sessions.Where(s => store.IsConcluded(s) != current).ToList();
+                string city = a.Str("ci");
+                var sessions = store.Sessions.Where(s => store.IsConcluded(s) != current)
+                    .Where(s => city == null || string.Equals(s.City, city.Trim(), StringComparison.OrdinalIgnoreCase)).ToList();
                 return Views.Json(new JsonObject
                 {
                     ["AuctioneerResults"] = Views.Facets(sessions.Select(s => store.AuctioneerOf(s)).Select(x => (x.AuctioneerID, x.Name))),

@@ -98,7 +98,7 @@ public partial class Store
     }
 
     public User UserForToken(string token) =>
-        token != null && Tokens.TryGetValue(token, out var id) ? User(id) : null;
+        token != null && Tokens.TryGetValue(token, out var id) && !TokenExpired(token) ? User(id) : null;
 
     /// <summary>The signed-in user of a request ("Authorization: Bearer &lt;token&gt;"), or null.</summary>
     public User UserFrom(HttpContext ctx)
@@ -408,7 +408,7 @@ public class Item
     [JsonIgnore] public string LotText => Lot + ALot;
 }
 
-public class User
+public partial class User
 {
     public int RegistrantID { get; set; }
     public string Username { get; set; }

@@ -1,7 +1,7 @@
 // Stand-in for the auction site's API (which cannot be had): the JSON shapes the app reads,
 // built from the store with the exact property names of the app's models
 // (AuctionSessionPublicMinimal, AuctionPublic, ItemListerPublic, ItemPagePublic, BidderPublic,
-// AuctioneerPublic(Minimal), SessionDetails.CompactItemList). Enum values (BiddingState,
+// AuctioneerPublic, SessionDetails.CompactItemList). Enum values (BiddingState,
 // ApprovalStatus) are sent by name. Callers hold store.Sync.
 using System.Text.Encodings.Web;
 using System.Text.Json;
@@ -47,8 +47,6 @@ public static class Views
             ["ItemCount"] = store.ItemsHidden(s) ? 0 : store.ItemsOf(s).Count(),
             ["CustomThumbnail"] = s.CustomThumbnail,
             ["CategoryName"] = store.Category(s.CategoryID)?.Name,
-            ["SessionTypeID"] = s.TypeID,
-            ["SessionTypeName"] = store.SessionType(s.TypeID)?.Name,
             ["DisableLiveBidding"] = !live,
             ["AllowAbsenteeBidding"] = true,
             ["AllowSilentBidding"] = false,
@@ -127,9 +125,6 @@ public static class Views
         ["CompactItems"] = Array(items, i => new JsonObject
         {
             ["ItemID"] = i.ItemID,
-            ["Lot"] = i.Lot,
-            ["ALot"] = i.ALot,
-            ["Title"] = i.Title,
         })
     };
 
@@ -148,44 +143,23 @@ public static class Views
         var s = store.SessionOf(i);
         var auction = store.AuctionOf(s);
         var st = store.StandingOf(i);
-        var open = store.IsOpen(i);
         var winner = store.HasWinner(i);
-        var category = store.Category(i.CategoryID);
         return new JsonObject
         {
             ["ItemID"] = i.ItemID,
             ["ItemGroupID"] = i.ItemGroupID,
             ["AuctionID"] = auction.AuctionID,
-            ["AuctionSessionID"] = s.SessionID,
-            ["SessionID"] = s.SessionID,
-            ["AuctioneerID"] = auction.AuctioneerID,
             ["Lot"] = i.Lot,
             ["ALot"] = i.ALot,
             ["Title"] = i.Title,
-            ["Description"] = i.Description,
-            ["CategoryID"] = i.CategoryID,
-            ["CategoryName"] = category?.Name,
-            ["Quantity"] = i.Quantity,
-            ["StartPrice"] = i.StartPrice,
-            ["ReservePrice"] = i.ReservePrice,
-            ["LowEstimate"] = i.LowEstimate,
-            ["HighEstimate"] = i.HighEstimate,
             ["ImageCount"] = i.ImageCount,
             ["MediaUrls"] = MediaUrls(store, i),
             ["DateUpdated"] = i.DateUpdated,
-            ["CurrencyCode"] = auction.CurrencyCode,
             ["CurrentBidAmount"] = st.Amount,
-            ["CurrentBidderUsername"] = st.Leader?.Username,
-            ["CurrentBidIsWinner"] = winner,
             ["WinningBidAmount"] = winner ? st.Amount : null,
-            ["BidCount"] = st.BidCount,
-            ["MinimumBid"] = store.MinimumBid(i),
             ["MinimumBidAmount"] = store.MinimumBid(i),
             ["UsersMaxBidAmount"] = store.UsersMaxBid(user, i),
             ["TimedItemMillisecondsRemaining"] = store.MillisecondsRemaining(i),
-            ["EstimatedTimedItemEndTime"] = i.EndsUtc,
-            ["IsClosed"] = !open,
-            ["BiddingState"] = store.ItemState(i),
             ["SessionIsConcluded"] = store.IsConcluded(s),
             ["SessionIsLive"] = store.IsLive(s),
             ["SessionDate"] = s.StartUtc,
@@ -194,8 +168,6 @@ public static class Views
             ["ItemBookmarked"] = store.IsBookmarked(user, i) ? i.ItemID : 0,
             ["ItemNotificationSubscribed"] = store.IsSubscribed(user, i) ? i.ItemID : 0,
             ["BidderApprovalStatus"] = store.BidderOf(user, auction.AuctionID)?.ApprovalStatus,
-            ["ShowLotNumber"] = true,
-            ["ShowWinningBidOnlyIfSignedIn"] = false,
         };
     }
 
@@ -401,28 +373,6 @@ public static class Views
         ["MerchantStatementName"] = a.MerchantStatementName,
         ["MerchantType"] = a.MerchantType,
     };
-
-    /// <summary>AuctioneerPublicMinimal: a row of the auctioneer list.</summary>
-    public static JsonObject AuctioneerMinimal(Store store, Auctioneer a)
-    {
-        var next = store.Sessions.Where(s => store.AuctionOf(s).AuctioneerID == a.AuctioneerID && !store.IsConcluded(s))
-                                 .OrderBy(s => s.StartUtc).FirstOrDefault();
-        return new JsonObject
-        {
-            ["AuctioneerID"] = a.AuctioneerID,
-            ["DateUpdated"] = store.StartedUtc,
-            ["Name"] = a.Name,
-            ["City"] = a.City,
-            ["Province"] = LocationName(store, a.ProvinceLocationID),
-            ["Country"] = LocationName(store, a.CountryLocationID),
-            ["Phone"] = a.Phone,
-            ["Website"] = a.Website,
-            ["NextSessionDate"] = next?.StartUtc ?? DateTime.MinValue,
-            ["NextSessionID"] = next?.SessionID ?? 0,
-            ["Description"] = a.Description,
-            ["AuctioneerImageUrl"] = null,
-        };
-    }
 
     /// <summary>CloudSearchNumericFacetDetail list from (value, name) pairs, biggest count first.</summary>
     public static JsonArray Facets(IEnumerable<(int Value, string Name)> keys) =>

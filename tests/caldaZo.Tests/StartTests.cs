@@ -2,6 +2,7 @@ using System.Linq;
 using caldaZo.Common;
 using caldaZo.Common.components.views;
 using caldaZo.Common.pages;
+using caldaZo.Stubs;
 using Xamarin.Forms;
 using Xunit;
 
@@ -11,7 +12,7 @@ namespace caldaZo.Tests
     public class StartTests
     {
         readonly AppFixture app;
-        public StartTests(AppFixture app) { this.app = app; }
+        public StartTests(AppFixture app) { this.app = app; FormsHost.Init(); }
 
         [Fact]
         public void StartShowsMenuAndUpcomingSessions()

@@ -31,6 +31,7 @@ namespace caldaZo.Common.pages
         public int Value { get; set; }
         public string Name { get; set; }
         public int Count { get; set; }
+        public string NameCount => Name + " (" + Count + ")";
     }
     /// <summary>
     /// Same shape as the numeric facet, for filters keyed by text instead of by number.

@@ -674,8 +674,8 @@ namespace caldaZo.Common.pages
 
                             // The indexer throws if the stored IDType is not a key. -1 leaves the
                             // picker with no selection. The items are added just above, so the
-                            // index refers to them.
-                            idTypePicker.Picker.SelectedIndex = getApprovedData.Bidder != null && !string.IsNullOrWhiteSpace(getApprovedData.Bidder.IDType) ? idTypeList[getApprovedData.Bidder.IDType] : -1;
+                            // index refers to them; the codes start at 1, so one is taken off.
+                            idTypePicker.Picker.SelectedIndex = getApprovedData.Bidder != null && !string.IsNullOrWhiteSpace(getApprovedData.Bidder.IDType) ? idTypeList[getApprovedData.Bidder.IDType] - 1 : -1;
                             layout.Children.Add(idNumberEntry);
                             layout.Children.Add(idCountryPicker);
                             layout.Children.Add(idProvincePicker);

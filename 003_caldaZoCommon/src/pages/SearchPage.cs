@@ -244,6 +244,7 @@ namespace caldaZo.Common.pages
                 if (!(categoryID > 0 || countryLocationID > 0 || auctionSessionTypeID > 0 || auctioneerID > 0))
                 {
                     clear();
+                    searchObj = null;
                     noItemsFoundLabel.Text = "Enter a search query or set some filters to begin";
                     return true;
                 }
