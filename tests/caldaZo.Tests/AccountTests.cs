@@ -27,7 +27,6 @@ namespace caldaZo.Tests
         public AccountTests(AppFixture app)
         {
             this.app = app;
-            FormsHost.Init(); // this test's thread is the main thread: the app's awaits come back to it
         }
 
         /// <summary>A fresh account in the store (no bids), so a test may change or delete it.</summary>
@@ -81,6 +80,7 @@ namespace caldaZo.Tests
         [Fact]
         public void SignInShowsAccountMenuAndSignOutClearsIt()
         {
+            FormsHost.Init();
             Accounts.SignIn("alice", "Alice-Pass1");
             Assert.Contains("Account", App.MasterPageAccountList.Select(i => i.LabelText));
             Assert.DoesNotContain(App.MasterPageAccountList, i => i.TargetType == typeof(RegisterPage));
@@ -96,6 +96,7 @@ namespace caldaZo.Tests
         [Fact]
         public void SignInChecksFieldsRefusesWrongPasswordAndForgetsPasswordWithoutRememberMe()
         {
+            FormsHost.Init();
             Accounts.SelectMenu(typeof(SignInPage));
             Ui.WaitFor(() => Ui.Top is SignInPage);
             var page = Ui.Top;
@@ -116,6 +117,7 @@ namespace caldaZo.Tests
         [Fact]
         public void ExpiredTokenSignsInAgainWithStoredCredentialsOrSignsOutWithoutThem()
         {
+            FormsHost.Init();
             lock (app.Store.Sync) app.Store.TokenLifetimeMS = 300;
             try
             {
@@ -146,6 +148,7 @@ namespace caldaZo.Tests
         [Fact]
         public void ProviderSignInGoesThroughWebAuthenticatorAndTheTransferToken()
         {
+            FormsHost.Init();
             Accounts.SelectMenu(typeof(SignInPage));
             Ui.WaitFor(() => Ui.Top is SignInPage);
             var page = (SignInPage)Ui.Top;
@@ -176,6 +179,7 @@ namespace caldaZo.Tests
         [Fact]
         public void ForgotPasswordSendsTheReset()
         {
+            FormsHost.Init();
             Accounts.SelectMenu(typeof(SignInPage));
             Ui.WaitFor(() => Ui.Top is SignInPage);
             var link = Ui.All<Label>(Ui.Top).First(l => l.Text == "Forgot Password");
@@ -191,6 +195,7 @@ namespace caldaZo.Tests
         [Fact]
         public void ForgotPasswordRefusesBlankUnknownAndDisabled()
         {
+            FormsHost.Init();
             var user = NewUser();
             lock (app.Store.Sync) user.Disabled = true;
             Ui.Main.NavigateTo(typeof(ForgotPasswordPage));
@@ -215,6 +220,7 @@ namespace caldaZo.Tests
         [Fact]
         public void RegisterCreatesTheAccountAndSignsIn()
         {
+            FormsHost.Init();
             OpenRegisterPage();
             Assert.StartsWith("Congratulations: ", Register("Carol Jones", "carol.j", "carol@example.com", "Carol-Pass3", "Carol-Pass3"));
             lock (app.Store.Sync)
@@ -234,6 +240,7 @@ namespace caldaZo.Tests
         [Fact]
         public void RegisterChecksItsFieldsAndTheServerRefusesBadOrTakenNames()
         {
+            FormsHost.Init();
             OpenRegisterPage();
             Assert.Equal("Error: Full Name must be 2 words separated by a space.\nEmail is required.\nPassword and Confirm Password do not match.",
                 Register("Dan", "dan", "", "Dan-Pass4", "Dan-Pass5"));
@@ -251,6 +258,7 @@ namespace caldaZo.Tests
         [Fact]
         public void AccountPageLoadsAndSavesTheProfileWithCountryAndState()
         {
+            FormsHost.Init();
             var user = NewUser();
             Accounts.SignIn(user.Username, Password);
             OpenAccountPage();
@@ -280,6 +288,7 @@ namespace caldaZo.Tests
         [Fact]
         public void ChangeEmailSavesTheNewEmailAndReportsRefusals()
         {
+            FormsHost.Init();
             var user = NewUser();
             Accounts.SignIn(user.Username, Password);
             OpenAccountPage();
@@ -304,6 +313,7 @@ namespace caldaZo.Tests
         [Fact]
         public void ChangePasswordSavesTheNewPasswordAndReportsRefusals()
         {
+            FormsHost.Init();
             var user = NewUser();
             Accounts.SignIn(user.Username, Password);
             OpenAccountPage();
@@ -329,6 +339,7 @@ namespace caldaZo.Tests
         [Fact]
         public void ChangeUsernameSavesTheNewUsernameAndReportsRefusals()
         {
+            FormsHost.Init();
             var user = NewUser();
             Accounts.SignIn(user.Username, Password);
             OpenAccountPage();
@@ -353,6 +364,7 @@ namespace caldaZo.Tests
         [Fact]
         public void VerifyCellPhoneChecksTheCodeTheServerSent()
         {
+            FormsHost.Init();
             var user = NewUser();
             Accounts.SignIn(user.Username, Password);
             OpenAccountPage();
@@ -384,6 +396,7 @@ namespace caldaZo.Tests
         [Fact]
         public void DeleteAccountRemovesItAfterVerification()
         {
+            FormsHost.Init();
             var user = NewUser();
             Accounts.SignIn(user.Username, Password);
             OpenAccountPage();
@@ -408,6 +421,7 @@ namespace caldaZo.Tests
         [Fact]
         public void DeleteAccountRefusesAStaleCodeAndAccountsWithBidsInProgress()
         {
+            FormsHost.Init();
             Accounts.SignIn("alice", "Alice-Pass1");
             OpenAccountPage();
             Tap(Ui.Top, "Delete Account");
@@ -427,6 +441,7 @@ namespace caldaZo.Tests
         [Fact]
         public void SubscriptionSettingsLoadAndSave()
         {
+            FormsHost.Init();
             var user = NewUser();
             Accounts.SignIn(user.Username, Password);
             Accounts.SelectMenu(typeof(SubscriptionSettingsPage));
@@ -448,6 +463,7 @@ namespace caldaZo.Tests
         [Fact]
         public void FirstSignInTurnsPushAlertsOnOnlyOnce()
         {
+            FormsHost.Init();
             var first = NewUser();
             var second = NewUser();
             Settings.IsFirstLaunch = "yes";

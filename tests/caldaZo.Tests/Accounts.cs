@@ -27,7 +27,6 @@ namespace caldaZo.Tests
         /// </summary>
         public static void SignIn(string user, string password)
         {
-            FormsHost.Init(); // the calling thread is the main thread: the app's awaits come back to it
             if (App.MasterPageAccountList.Any(i => i.TargetType == typeof(SignOutPage))) SignOut();
             SelectMenu(typeof(SignInPage));
             Ui.WaitFor(() => Ui.Top is SignInPage, "the sign-in page");
@@ -44,7 +43,6 @@ namespace caldaZo.Tests
         /// <summary>Menu Sign Out; waits until the signed-out menu and a fresh session list show.</summary>
         public static void SignOut()
         {
-            FormsHost.Init();
             SelectMenu(typeof(SignOutPage));
             Ui.WaitFor(() => string.IsNullOrEmpty(Settings.AuthToken)
                 && App.MasterPageAccountList.Any(i => i.TargetType == typeof(SignInPage))

@@ -52,6 +52,9 @@ namespace caldaZo.Tests
 
     /// <summary>
     /// What a test does as a user: waits on the main loop, finds the page shown and its views.
+    /// Each test of the app begins with FormsHost.Init(), which makes its thread the main thread:
+    /// the app's awaits then come back to the main loop, as on a phone, and not to the context
+    /// that xunit runs the test under (which would wait for the app's endless async work).
     /// </summary>
     public static class Ui
     {

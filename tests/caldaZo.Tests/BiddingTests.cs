@@ -34,7 +34,6 @@ namespace caldaZo.Tests
         /// </summary>
         IDisposable SignedIn(string user, string password)
         {
-            FormsHost.Init();
             Store s = app.Store;
             List<Bidder> bidders; List<MaxBid> bids; List<UserItem> bookmarks, alerts; List<SignUp> signUps; List<Card> cards;
             lock (s.Sync)
@@ -142,6 +141,7 @@ namespace caldaZo.Tests
         [Fact]
         public void GetApprovedFromTheItemPageThenTheItemTakesBids()
         {
+            FormsHost.Init();
             using (SignedIn("alice", "Alice-Pass1"))
             {
                 var item = OpenItem(10202);
@@ -178,6 +178,7 @@ namespace caldaZo.Tests
         [Fact]
         public void GetApprovedChecksTheFormRefusesABadCardAndTakesASavedOne()
         {
+            FormsHost.Init();
             using (SignedIn("alice", "Alice-Pass1"))
             {
                 var saved = new Card { CreditCardNumber = "4012888888881881", Cvc = "111", FullName = "Alice Martin", ExpiryMonth = 6, ExpiryYear = 2031,
@@ -222,6 +223,7 @@ namespace caldaZo.Tests
         [Fact]
         public void GetApprovedWithoutAutoApprovalIsPendingAndPrefillsTheLastForm()
         {
+            FormsHost.Init();
             using (SignedIn("alice", "Alice-Pass1"))
             {
                 lock (app.Store.Sync)
@@ -256,6 +258,7 @@ namespace caldaZo.Tests
         [Fact]
         public void PlaceMaxBidShowsPremiumFeesAndTheNewBid()
         {
+            FormsHost.Init();
             using (SignedIn("alice", "Alice-Pass1"))
             {
                 PlaceMaxBid(10004, "60", () =>
@@ -282,6 +285,7 @@ namespace caldaZo.Tests
         [Fact]
         public void MaxBidsCompeteByIncrementRangesAndWrongAmountsAreRefused()
         {
+            FormsHost.Init();
             using (SignedIn("alice", "Alice-Pass1"))
             {
                 var bob = U("bob");
@@ -321,6 +325,7 @@ namespace caldaZo.Tests
         [Fact]
         public void BookmarksFromTheItemPageAndTheListCell()
         {
+            FormsHost.Init();
             using (SignedIn("alice", "Alice-Pass1"))
             {
                 lock (app.Store.Sync) Store.Toggle(app.Store.Bookmarks, U("alice"), app.Store.Item(10301), true);
@@ -358,6 +363,7 @@ namespace caldaZo.Tests
         [Fact]
         public void ItemAlertsFromTheItemPageAndTheListCell()
         {
+            FormsHost.Init();
             using (SignedIn("alice", "Alice-Pass1"))
             {
                 var item = OpenItem(10002);
@@ -414,6 +420,7 @@ namespace caldaZo.Tests
         [Fact]
         public void MyAuctionsListItemsWinningLosingWonAndLost()
         {
+            FormsHost.Init();
             using (SignedIn("alice", "Alice-Pass1"))
             {
                 OpenMyAuctions(1000, 1001);

@@ -35,7 +35,6 @@ namespace caldaZo.Tests
         public BrowsingTests(AppFixture app)
         {
             store = app.Store;
-            FormsHost.Init(); // this test's thread is the main thread: the app's awaits come back to it
             Ui.WaitFor(() => App.MaintenanceMode != null, "the start's version check");
         }
 
@@ -151,6 +150,7 @@ namespace caldaZo.Tests
         [Fact]
         public void UpcomingAndPastAuctionsListTheirSessionsRefreshAndOpen()
         {
+            FormsHost.Init();
             var upcoming = Sessions();
             Assert.Equal(Locked(s => s.Sessions.Where(x => !s.IsConcluded(x)).OrderBy(x => x.StartUtc).Select(x => x.Title).ToList()), Titles(upcoming));
 
@@ -175,6 +175,7 @@ namespace caldaZo.Tests
         [Fact]
         public void SessionListPagesWhileScrollingAndFromGotoPage()
         {
+            FormsHost.Init();
             var remove = AddSessions(12);
             try
             {
@@ -204,6 +205,7 @@ namespace caldaZo.Tests
         [Fact]
         public void CityPickerAndFiltersNarrowTheSessionsAndTheNoticesTellWhy()
         {
+            FormsHost.Init();
             var page = Sessions();
             var filters = OpenFilters<SessionFiltersView>(page);
             Assert.Equal(new[] { "All (0)", "Antiques (1)", "Art (1)", "Coins & Currency (1)", "Tools & Machinery (1)" }, Picker(filters, "Category").Items);
@@ -244,6 +246,7 @@ namespace caldaZo.Tests
         [Fact]
         public void SessionItemsShowTimeLeftDetailsAndRefresh()
         {
+            FormsHost.Init();
             Locked(s => s.Auction(100).PreviewDetails = "Preview Friday & Saturday\nat the gallery.");
             try
             {
@@ -283,6 +286,7 @@ namespace caldaZo.Tests
         [Fact]
         public void SessionItemsSortInEachOrderOfTheFilterPage()
         {
+            FormsHost.Init();
             int saved = Settings.ItemSortOrder;
             var page = Session("Spring Estate - Timed");
             var keys = Locked(s => s.ItemsOf(s.Session(1000)).ToDictionary(i => i.ItemID, i => (
@@ -323,6 +327,7 @@ namespace caldaZo.Tests
         [Fact]
         public void SessionItemsPageFindByLotAndSearchInTheSession()
         {
+            FormsHost.Init();
             int saved = Settings.ItemSortOrder;
             Settings.ItemSortOrder = (int)SortOrder.LotAscending;
             var remove = AddItems(1000, 5, 10, "Extra lot");
@@ -370,6 +375,7 @@ namespace caldaZo.Tests
         [Fact]
         public void ItemsHiddenBeforeThePreAuctionPeriodAreComingSoon()
         {
+            FormsHost.Init();
             var list = SessionList(Sessions());
             list.SelectedItem = ((IList<AuctionSessionPublicMinimal>)list.ItemsSource).First(s => s.SessionTitle == "Fine Art - Live Webcast");
             Ui.WaitFor(() => Ui.Top is SessionItemListPage p && Ui.Text(p).Contains("Auction items coming soon!"), "the coming-soon notice");
@@ -381,6 +387,7 @@ namespace caldaZo.Tests
         [Fact]
         public void LiveBiddingLinkOpensTheLiveSaleForAnApprovedBidder()
         {
+            FormsHost.Init();
             DateTime start = Locked(s => s.Session(1001).StartUtc);
             Locked(s => s.Session(1001).StartUtc = s.Now.AddMinutes(-5));
             Accounts.SignIn("alice", "Alice-Pass1");
@@ -406,6 +413,7 @@ namespace caldaZo.Tests
         [Fact]
         public void ItemPageShowsDetailsGalleryZoomVideoAndStepsThroughLots()
         {
+            FormsHost.Init();
             var list = Session("Spring Estate - Timed");
             var cell = Ui.All<ItemListCell>(list).First(c => ((ItemListerPublic)c.BindingContext).ItemID == 10001);
             TappedEffect.GetCommand(Ui.All<CachedImage>(cell).First()).Execute(null);
@@ -454,6 +462,7 @@ namespace caldaZo.Tests
         [Fact]
         public void GroupedItemsOfferOneAllOrSomeOfTheGroup()
         {
+            FormsHost.Init();
             Ui.Main.NavigateTo(typeof(ItemPage), 10009, "Windsor side chair", null);
             Ui.WaitFor(() => Ui.Top is ItemPage p && Ui.Text(p).Contains("Choose how many:"), "the group's choices");
             var page = Ui.Top;
@@ -480,6 +489,7 @@ namespace caldaZo.Tests
         [Fact]
         public void SearchFindsItemsByTextNarrowsByFacetsAndEmptySearchAsksForInput()
         {
+            FormsHost.Init();
             Menu("Search Items");
             Ui.WaitFor(() => Ui.Top is SearchPage p && Ui.All<Label>(p).Any(l => l.Text == "Enter a search query or set some filters to begin" && l.IsVisible), "the empty search");
             var page = Ui.Top;
@@ -516,6 +526,7 @@ namespace caldaZo.Tests
         [Fact]
         public void SearchPagesWhileScrolling()
         {
+            FormsHost.Init();
             var remove = AddItems(1002, 25, 200, "Zebra lamp");
             try
             {
@@ -541,6 +552,7 @@ namespace caldaZo.Tests
         [Fact]
         public void AuctioneerInfoShowsTheSitesAuctioneerOrAnErrorWithRetry()
         {
+            FormsHost.Init();
             Menu("Auctioneer Info");
             Ui.WaitFor(() => Ui.Top is AuctioneerPage p && p.Title == "Northern Lights Auctions", "the auctioneer");
             string text = Ui.Text(Ui.Top);
@@ -565,6 +577,7 @@ namespace caldaZo.Tests
         [Fact]
         public void TermsShowTheBuiltInPolicyOrAnAuctionsOwnTerms()
         {
+            FormsHost.Init();
             Menu("Terms And Conditions");
             Ui.WaitFor(() => Ui.Top is TermsAndConditonsPage p && Ui.Text(p).Contains("Your guarantee of safety online."), "the built-in terms");
             Assert.Equal("Privacy Policy", Ui.Top.Title);

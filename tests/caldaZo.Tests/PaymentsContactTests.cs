@@ -20,7 +20,7 @@ namespace caldaZo.Tests
     public class PaymentsContactTests
     {
         readonly AppFixture app;
-        public PaymentsContactTests(AppFixture app) { this.app = app; FormsHost.Init(); }
+        public PaymentsContactTests(AppFixture app) { this.app = app; }
 
         /// <summary>A fresh session list, its version check done, as after the app's start.</summary>
         static void Fresh()
@@ -55,6 +55,7 @@ namespace caldaZo.Tests
         [Fact]
         public void ContactAuctioneerFromTheAuctioneerPageStoresTheQuestion()
         {
+            FormsHost.Init();
             Fresh();
             App.MasterPage.GeneralListView.SelectedItem = App.MasterPageAuctionList.First(i => i.TargetType == typeof(AuctioneerPage));
             Ui.WaitFor(() => Ui.Current<AuctioneerPage>() != null && Ui.All<Button>(Ui.Top).Any(b => b.Text == "Contact Auctioneer"), "the auctioneer page");
@@ -80,6 +81,7 @@ namespace caldaZo.Tests
         [Fact]
         public void ContactAuctioneerFromASessionCarriesTheSession()
         {
+            FormsHost.Init();
             Fresh();
             var session = new AuctionSessionPublicMinimal();
             lock (app.Store.Sync)
@@ -114,6 +116,7 @@ namespace caldaZo.Tests
         [Fact]
         public void TechnicalSupportFromTheMenuStoresTheQuestionAndClearsTheForm()
         {
+            FormsHost.Init();
             Fresh();
             App.MasterPage.AboutListView.SelectedItem = App.MasterPageAboutList.First(i => i.TargetType == typeof(ContactUsPage));
             Ui.WaitFor(() => Ui.Current<ContactUsPage>() != null, "the contact us page");
@@ -134,6 +137,7 @@ namespace caldaZo.Tests
         [Fact]
         public void QuestionsWithMissingFieldsOrABadEmailAreRefused()
         {
+            FormsHost.Init();
             Fresh();
             App.MasterPage.AboutListView.SelectedItem = App.MasterPageAboutList.First(i => i.TargetType == typeof(ContactUsPage));
             Ui.WaitFor(() => Ui.Current<ContactUsPage>() != null, "the contact us page");
@@ -157,6 +161,7 @@ namespace caldaZo.Tests
         [Fact]
         public void OpenedNotificationOpensTheItemOrTheSession()
         {
+            FormsHost.Init();
             Fresh();
             int itemID; string itemTitle; int sessionID; string sessionTitle;
             lock (app.Store.Sync)
@@ -186,6 +191,7 @@ namespace caldaZo.Tests
         [Fact]
         public void RefreshedPushTokenIsStoredForTheUserAtSignIn()
         {
+            FormsHost.Init();
             Fresh();
             FirebasePushNotificationManager.RaiseTokenRefresh("push-token-bob");
             Assert.Equal("push-token-bob", App.FirebaseToken);
@@ -210,6 +216,7 @@ namespace caldaZo.Tests
         [Fact]
         public void PaymentSettingsListsTheCardsAndDeletesOne()
         {
+            FormsHost.Init();
             Fresh();
             List<Card> before;
             lock (app.Store.Sync)
@@ -292,6 +299,7 @@ namespace caldaZo.Tests
         [Fact]
         public void AddCardKeepsTheCardForTheUserAndListsIt()
         {
+            FormsHost.Init();
             var page = OpenAddCard();
             try
             {
@@ -319,6 +327,7 @@ namespace caldaZo.Tests
         [Fact]
         public void CardsThatFailThePageOrTheServerChecksAreRefused()
         {
+            FormsHost.Init();
             var page = OpenAddCard();
             try
             {

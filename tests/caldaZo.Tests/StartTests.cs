@@ -12,11 +12,12 @@ namespace caldaZo.Tests
     public class StartTests
     {
         readonly AppFixture app;
-        public StartTests(AppFixture app) { this.app = app; FormsHost.Init(); }
+        public StartTests(AppFixture app) { this.app = app; }
 
         [Fact]
         public void StartShowsMenuAndUpcomingSessions()
         {
+            FormsHost.Init();
             Assert.Contains("Upcoming Auctions", App.MasterPageAuctionList.Select(i => i.LabelText));
             Assert.Contains(App.MasterPageAccountList, i => i.TargetType == typeof(SignInPage));
             string upcoming;
@@ -27,6 +28,7 @@ namespace caldaZo.Tests
         [Fact]
         public void UnsupportedVersionShowsErrorViewUntilRetryIsSupported()
         {
+            FormsHost.Init();
             lock (app.Store.Sync) app.Store.Version.MinimumVersion = "99.0";
             try
             {
