@@ -46,5 +46,25 @@ namespace caldaZo.Tests
                 App.VersionChecked = true;
             }
         }
+
+        [Fact]
+        public void UpcomingMaintenanceShowsTheBanner()
+        {
+            FormsHost.Init();
+            lock (app.Store.Sync) app.Store.Version.Maintenance.UpComming = true;
+            try
+            {
+                App.VersionChecked = false; // as on a fresh start
+                Ui.Main.NavigateTo(typeof(caldaZo.SessionListPage));
+                Ui.WaitFor(() => App.MaintenanceMode.UpComming && Ui.Text(Ui.Top).Contains("Upcoming Maintenance: "), "the maintenance banner");
+            }
+            finally
+            {
+                lock (app.Store.Sync) app.Store.Version.Maintenance.UpComming = false;
+                App.VersionChecked = false;
+                Ui.Main.NavigateTo(typeof(caldaZo.SessionListPage));
+                Ui.WaitFor(() => App.VersionChecked && !App.MaintenanceMode.UpComming, "the check without maintenance");
+            }
+        }
     }
 }
