@@ -403,7 +403,8 @@ namespace caldaZo.Tests
             var list = Ui.Top;
             Ui.All<Button>(row).First(b => b.Text == button).SendClicked();
             Ui.WaitFor(() => Ui.Top is MyItemsPage && Ui.All<FlowListView>(Ui.Top).Any(), button);
-            var items = Cells<MyItemsListCell>(Ui.Top).Select(c => ((ItemListerPublic)c.BindingContext).Title + ": " + Ui.Text(c).Split('\n')[2]).ToList();
+            var items = Cells<MyItemsListCell>(Ui.Top).Select(c => ((ItemListerPublic)c.BindingContext).Title + ": " + Ui.Text(c).Split('\n')[2]
+                + string.Concat(Ui.Text(c).Split('\n').Where(l => l.StartsWith("Sold For")).Select(l => " (" + l + ")"))).ToList();
             Ui.Top.Navigation.PopAsync();
             Ui.WaitFor(() => Ui.Top == list, "My Auctions again");
             return items;
@@ -427,11 +428,12 @@ namespace caldaZo.Tests
                 Assert.Equal(new[] { "Spring Estate Auction", "Coins and Banknotes" }, Ui.All<MyAuctionsSessionCell>(Ui.Top).Select(c => ((AuctionSessionPublicMinimal)c.BindingContext).AuctionTitle));
                 Ui.Button((View)Ui.All<ListView>(Ui.Top).Single().Header, "Past Auctions").SendClicked();
                 Ui.WaitFor(() => Ui.All<MyAuctionsSessionCell>(Ui.Top).Select(c => ((AuctionSessionPublicMinimal)c.BindingContext).SessionID).SequenceEqual(new[] { 1003 }), "my past auctions");
-                Assert.Equal(new[] { "Group of Seven style landscape: You WON this item for 675.00" }, MyItems(1003, "Won Items"));
+                Assert.Equal(new[] { "Group of Seven style landscape: You WON this item for 675.00 (Sold For: 675.00)" }, MyItems(1003, "Won Items"));
+                Assert.Equal(new[] { "Cranberry glass lamp: You have lost this item to another bidder" }, MyItems(1003, "Lost Items")); // reserve not met
 
                 OpenMyAuctions(1000, 1001);
                 Assert.Equal(new[] { "Victorian walnut writing desk: You currently have the high bid at 275.00" }, MyItems(1000, "Winning Items"));
-                Assert.Equal(new[] { "Silver tea service: You have lost this item to another bidder" }, MyItems(1000, "Lost Items"));
+                Assert.Equal(new[] { "Silver tea service: You have lost this item to another bidder (Sold For: 1,400.00)" }, MyItems(1000, "Lost Items"));
                 Assert.Empty(MyItems(1000, "Losing Items"));
 
                 lock (app.Store.Sync) app.Store.PlaceMaxBid(U("bob"), app.Store.Item(10001), 400);

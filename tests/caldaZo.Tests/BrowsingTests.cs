@@ -512,6 +512,16 @@ namespace caldaZo.Tests
             Pick(Picker(page, "Category"), "Furniture (1)");
             Ui.WaitFor(() => Found() == "10001", "brass furniture");
 
+            // a chosen category that the next query's facets lack is dropped
+            query.Text = "zeppelin";
+            query.SendCompleted();
+            Ui.WaitFor(() => Ui.All<Label>(page).Any(l => l.Text == "No Items Found" && l.IsVisible), "no zeppelin");
+            query.Text = "brass";
+            query.SendCompleted();
+            Ui.WaitFor(() => Found() == "10002,10001", "brass in every category");
+            Pick(Picker(page, "Category"), "Furniture (1)");
+            Ui.WaitFor(() => Found() == "10001", "brass furniture again");
+
             // finished items, sorted by bid
             Pick(Picker(page, "Category"), "-- All --");
             Ui.WaitFor(() => Found() == "10002,10001", "all brass");

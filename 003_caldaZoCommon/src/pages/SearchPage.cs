@@ -571,14 +571,14 @@ namespace caldaZo.Common.pages
                 categoryID = filtersObj.CategoryResults[0].Value;
             }
 
+            // A chosen ID that the facets no longer hold is dropped, as if none were chosen.
+            categoryID = filtersObj.CategoryResults?.Find(x => x.Value == categoryID)?.Value;
             if (categoryID == null)
             {
                 categoryPicker.Picker.SelectedIndex = 0;
             }
             else
             {
-                // Assumes the chosen ID is still in the returned facets; Find returns null
-                // otherwise, and reading Name would then throw.
                 CloudSearchNumericFacetDetail selectedCategory = filtersObj.CategoryResults.Find(x => x.Value == categoryID);
                 categoryPicker.Picker.SelectedItem = selectedCategory.Name + " (" + selectedCategory.Count.ToString() + ")";
             }
@@ -600,6 +600,7 @@ namespace caldaZo.Common.pages
                 countryPicker.Picker.Items.Add("No Results Found");
                 countryPicker.Picker.IsEnabled = false;
             }
+            countryLocationID = filtersObj.CountryLocationResults?.Find(x => x.Value == countryLocationID)?.Value;
             if (countryLocationID == null)
             {
                 countryPicker.Picker.SelectedIndex = 0;
@@ -627,6 +628,7 @@ namespace caldaZo.Common.pages
                 auctionTypePicker.Picker.Items.Add("No Results Found");
                 auctionTypePicker.Picker.IsEnabled = false;
             }
+            auctionSessionTypeID = filtersObj.SessionTypeResults?.Find(x => x.Value == auctionSessionTypeID)?.Value;
             if (auctionSessionTypeID == null)
             {
                 auctionTypePicker.Picker.SelectedIndex = 0;
@@ -654,6 +656,7 @@ namespace caldaZo.Common.pages
                 auctioneerPicker.Picker.Items.Add("No Results Found");
                 auctioneerPicker.Picker.IsEnabled = false;
             }
+            auctioneerID = filtersObj.AuctioneerResults?.Find(x => x.Value == auctioneerID)?.Value;
             if (auctioneerID == null)
             {
                 auctioneerPicker.Picker.SelectedIndex = 0;

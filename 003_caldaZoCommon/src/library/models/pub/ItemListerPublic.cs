@@ -210,11 +210,11 @@ namespace caldaZo.Common.library.models.pub
         }
 
         /// <summary>
-        /// The final price on a won or lost item of My Items; empty when there is no bid amount.
+        /// The final price on a won or lost item of My Items; empty when it was not sold.
         /// </summary>
         public string CurrentBidAmountLabel
         {
-            get { return CurrentBidAmount > 0 ? "Sold For: " + Format.Currency(CurrentBidAmount.Value) : ""; }
+            get { return WinningBidAmount.HasValue ? "Sold For: " + Format.Currency(WinningBidAmount.Value) : ""; }
         }
 
         /// <summary>
