@@ -26,9 +26,6 @@ public static class ApiServerHost
 
     public const string DefaultUrl = "http://127.0.0.1:5088";
 
-    /// <summary>The store of the server started last in this process.</summary>
-    public static Store Store { get; private set; }
-
     /// <summary>
     /// Builds and starts the server; returns once it listens. url: e.g. "http://127.0.0.1:0" for a
     /// free port; when null, --urls from args, else ApiServer:Url from appsettings.json, else
@@ -74,7 +71,6 @@ public static class ApiServerHost
 
         app.Start();
         lock (store.Sync) store.MediaRoot = Address(app) + "/media";
-        Store = store;
         return app;
     }
 

@@ -1,7 +1,7 @@
 // Stand-in for the auction site's API (which cannot be had): the arguments of a request.
-// The app sends its arguments either in the query string (URLs it builds itself) or as a JSON
-// object in the body (Api.SendRequestAsync's args dictionary, also on GET); Args merges both,
-// keys matched without regard to case.
+// The app sends its arguments in the query string (on GET, the URLs it builds itself and
+// Api.SendRequestAsync's args) or as a JSON object in the body (Api.SendRequestAsync's args on
+// other methods); Args merges both, keys matched without regard to case.
 using System.Globalization;
 using System.Text.Json;
 

@@ -1,6 +1,6 @@
 // Stand-in for the auction site's API (which cannot be had): the version check.
 // Config_VersionCheck  GET /api/config/version/{version}
-//   -> { UpComming, StartTime, Message, Supported, MinimumVersion, SupportedVersion, UpdateAvailable }
+//   -> { UpComming, StartTime, Message }
 // Api.CheckVersion reads the body as MaintenanceMode (UpComming, StartTime, Message) and takes
 // any non-success status as "version not supported": a version older than
 // Store.Version.MinimumVersion (or not a version at all) gets 426 Upgrade Required, same body.
@@ -21,17 +21,12 @@ public static partial class ApiEndpoints
                 var v = store.Version;
                 var appVersion = ParseVersion(version);
                 var min = ParseVersion(v.MinimumVersion);
-                var latest = ParseVersion(v.SupportedVersion);
                 bool supported = appVersion != null && (min == null || appVersion >= min);
                 return Views.Json(new JsonObject
                 {
                     ["UpComming"] = v.Maintenance.UpComming,
                     ["StartTime"] = v.Maintenance.StartTime,
                     ["Message"] = v.Maintenance.Message,
-                    ["Supported"] = supported,
-                    ["MinimumVersion"] = v.MinimumVersion,
-                    ["SupportedVersion"] = v.SupportedVersion,
-                    ["UpdateAvailable"] = appVersion != null && latest != null && appVersion < latest,
                 }, supported ? 200 : 426);
             }
         });

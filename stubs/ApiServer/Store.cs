@@ -242,8 +242,6 @@ public class VersionInfo
 {
     /// <summary>Oldest app version still served; older ones are told they are not supported.</summary>
     public string MinimumVersion { get; set; } = "1.0.0";
-    /// <summary>The newest app version.</summary>
-    public string SupportedVersion { get; set; } = "1.0.0";
     public Maintenance Maintenance { get; set; } = new Maintenance();
 }
 

@@ -32,9 +32,6 @@ namespace DLToolkit.Forms.Controls
         public static readonly BindableProperty FlowColumnExpandProperty = BindableProperty.Create(nameof(FlowColumnExpand), typeof(FlowColumnExpand), typeof(FlowListView), FlowColumnExpand.None,
             propertyChanged: (bindable, oldValue, newValue) => ((FlowListView)bindable).rebuildRows(true));
 
-        public static readonly BindableProperty FlowUseAbsoluteLayoutInternallyProperty = BindableProperty.Create(nameof(FlowUseAbsoluteLayoutInternally), typeof(bool), typeof(FlowListView), false,
-            propertyChanged: (bindable, oldValue, newValue) => ((FlowListView)bindable).rebuildRows(true));
-
         public static readonly BindableProperty FlowItemAppearingCommandProperty = BindableProperty.Create(nameof(FlowItemAppearingCommand), typeof(ICommand), typeof(FlowListView), null);
 
         private readonly ObservableCollection<List<object>> rows = new ObservableCollection<List<object>>();
@@ -96,13 +93,10 @@ namespace DLToolkit.Forms.Controls
         }
 
         /// <summary>
-        /// Lays a row out in an AbsoluteLayout instead of a Grid.
+        /// Lays a row out in an AbsoluteLayout; every caller sets it, and rows are always laid out
+        /// so here.
         /// </summary>
-        public bool FlowUseAbsoluteLayoutInternally
-        {
-            get { return (bool)GetValue(FlowUseAbsoluteLayoutInternallyProperty); }
-            set { SetValue(FlowUseAbsoluteLayoutInternallyProperty, value); }
-        }
+        public bool FlowUseAbsoluteLayoutInternally { get; set; }
 
         /// <summary>
         /// Run with each item of a row when the row appears.
@@ -210,9 +204,9 @@ namespace DLToolkit.Forms.Controls
         }
 
         /// <summary>
-        /// Lays one row out: each item's view from the column template, side by side. A row that is
-        /// not full keeps the full row's column widths, unless FlowColumnExpand is Proportional,
-        /// which shares the width among its items.
+        /// Lays one row out in an AbsoluteLayout: each item's view from the column template, side by
+        /// side. A row that is not full keeps the full row's column widths, unless FlowColumnExpand
+        /// is Proportional, which shares the width among its items.
         /// </summary>
         internal View CreateRowView(List<object> row)
         {
@@ -224,30 +218,16 @@ namespace DLToolkit.Forms.Controls
                 return view;
             }).ToList();
 
-            if (FlowUseAbsoluteLayoutInternally)
-            {
-                var layout = new AbsoluteLayout();
-                for (int i = 0; i < views.Count; i++)
-                {
-                    // A proportional X places the child at (row width - child width) * X, so
-                    // column i of n sits at i / (n - 1).
-                    AbsoluteLayout.SetLayoutFlags(views[i], AbsoluteLayoutFlags.XProportional | AbsoluteLayoutFlags.WidthProportional);
-                    AbsoluteLayout.SetLayoutBounds(views[i], new Rectangle(columns > 1 ? (double)i / (columns - 1) : 0, 0, 1d / columns, AbsoluteLayout.AutoSize));
-                    layout.Children.Add(views[i]);
-                }
-                return layout;
-            }
-
-            var grid = new Grid { ColumnSpacing = 0, RowSpacing = 0 };
-            for (int i = 0; i < columns; i++)
-            {
-                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
-            }
+            var layout = new AbsoluteLayout();
             for (int i = 0; i < views.Count; i++)
             {
-                grid.Children.Add(views[i], i, 0);
+                // A proportional X places the child at (row width - child width) * X, so
+                // column i of n sits at i / (n - 1).
+                AbsoluteLayout.SetLayoutFlags(views[i], AbsoluteLayoutFlags.XProportional | AbsoluteLayoutFlags.WidthProportional);
+                AbsoluteLayout.SetLayoutBounds(views[i], new Rectangle(columns > 1 ? (double)i / (columns - 1) : 0, 0, 1d / columns, AbsoluteLayout.AutoSize));
+                layout.Children.Add(views[i]);
             }
-            return grid;
+            return layout;
         }
     }
 

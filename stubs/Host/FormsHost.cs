@@ -1,10 +1,9 @@
 // Stand-in for the Android platform of Xamarin.Forms (what Forms.Init and LoadApplication do in a
 // phone's MainActivity): installs the platform services, marks each element as it joins the app
-// as platform-enabled, tells pages when they appear and disappear, shows alerts and action sheets
-// (printed to the console and answered), and runs the main loop. Nothing renders.
+// as platform-enabled, tells pages when they appear and disappear, shows alerts (printed to the
+// console and answered), and runs the main loop. Nothing renders.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using Xamarin.Forms;
@@ -13,7 +12,7 @@ using Xamarin.Forms.Internals;
 namespace caldaZo.Stubs
 {
     /// <summary>
-    /// An alert or action sheet the app showed, with the answer it was given.
+    /// An alert the app showed, with the answer it was given.
     /// </summary>
     public class ShownAlert
     {
@@ -22,12 +21,7 @@ namespace caldaZo.Stubs
         public string Accept { get; set; }
         public string Cancel { get; set; }
         /// <summary>
-        /// The action sheet's buttons; null for an alert.
-        /// </summary>
-        public string[] Buttons { get; set; }
-        public string Destruction { get; set; }
-        /// <summary>
-        /// For an alert "True" (accept) or "False" (cancel); for an action sheet the chosen button.
+        /// "True" (accept) or "False" (cancel).
         /// </summary>
         public string Answer { get; set; }
     }
@@ -35,7 +29,7 @@ namespace caldaZo.Stubs
     /// <summary>
     /// The headless Forms host. The head calls <see cref="Init"/> before creating the app,
     /// <see cref="Attach"/> with the app, and then <see cref="RunMainLoop"/>; tests use
-    /// <see cref="Pump"/> and <see cref="RunUntil"/> to process queued main-thread work.
+    /// <see cref="RunUntil"/> to process queued main-thread work.
     /// </summary>
     public static class FormsHost
     {
@@ -50,13 +44,7 @@ namespace caldaZo.Stubs
         public static Queue<bool> NextAlertAnswer { get; } = new Queue<bool>();
 
         /// <summary>
-        /// Answers (button texts) for the next action sheets. Without one, an action sheet is
-        /// answered with its first button, or its cancel button when it has none.
-        /// </summary>
-        public static Queue<string> NextActionSheetAnswer { get; } = new Queue<string>();
-
-        /// <summary>
-        /// Every alert and action sheet shown so far, oldest first.
+        /// Every alert shown so far, oldest first.
         /// </summary>
         public static List<ShownAlert> Alerts { get; } = new List<ShownAlert>();
 
@@ -85,7 +73,6 @@ namespace caldaZo.Stubs
             DependencyService.Register<ISystemResourcesProvider, HeadlessSystemResourcesProvider>();
 
             MessagingCenter.Subscribe<Page, AlertArguments>(subscriber, Page.AlertSignalName, (sender, args) => showAlert(args));
-            MessagingCenter.Subscribe<Page, ActionSheetArguments>(subscriber, Page.ActionSheetSignalName, (sender, args) => showActionSheet(args));
         }
 
         /// <summary>
@@ -113,15 +100,6 @@ namespace caldaZo.Stubs
             };
 
             showMainPage(app);
-        }
-
-        /// <summary>
-        /// Runs all queued main-thread work, including what it queues in turn. Returns whether
-        /// anything ran.
-        /// </summary>
-        public static bool Pump()
-        {
-            return MainThreadQueue.RunPending();
         }
 
         /// <summary>
@@ -322,23 +300,6 @@ namespace caldaZo.Stubs
 
             // The user answers after the dialog is on screen, so the answer comes back through
             // the main loop.
-            MainThreadQueue.Enqueue(() => args.SetResult(answer));
-        }
-
-        private static void showActionSheet(ActionSheetArguments args)
-        {
-            var buttons = args.Buttons?.ToArray() ?? new string[0];
-            string answer = NextActionSheetAnswer.Count > 0 ? NextActionSheetAnswer.Dequeue() : buttons.FirstOrDefault() ?? args.Cancel;
-            Alerts.Add(new ShownAlert
-            {
-                Title = args.Title,
-                Cancel = args.Cancel,
-                Destruction = args.Destruction,
-                Buttons = buttons,
-                Answer = answer
-            });
-            Console.WriteLine($"[action sheet] {args.Title}: {string.Join(" | ", buttons)} [{args.Destruction}|{args.Cancel}] -> {answer}");
-
             MainThreadQueue.Enqueue(() => args.SetResult(answer));
         }
     }

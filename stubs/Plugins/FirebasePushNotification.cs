@@ -1,6 +1,6 @@
 // Stand-in for Plugin.FirebasePushNotification (the FirebasePushNotification plugin, not served
-// here): the phone's push-notification service. On a phone Firebase raises these events; here the
-// head or a test raises them through FirebasePushNotificationManager's Raise methods.
+// here): the phone's push-notification service. On a phone Firebase raises these events; here a
+// test raises them through FirebasePushNotificationManager's Raise methods (the head raises none).
 using System;
 using System.Collections.Generic;
 
@@ -31,12 +31,6 @@ namespace Plugin.FirebasePushNotification
 
     public class FirebasePushNotificationDataEventArgs : EventArgs
     {
-        public FirebasePushNotificationDataEventArgs(IDictionary<string, object> data)
-        {
-            Data = data;
-        }
-
-        public IDictionary<string, object> Data { get; }
     }
 
     public interface IFirebasePushNotification
@@ -63,42 +57,19 @@ namespace Plugin.FirebasePushNotification
     }
 
     /// <summary>
-    /// The push service of this machine: keeps the subscribed topics and raises the events that a
-    /// phone's Firebase service would.
+    /// The push service of this machine: prints the topics the app subscribes to and raises the
+    /// events that a phone's Firebase service would.
     /// </summary>
     public class FirebasePushNotificationManager : IFirebasePushNotification
     {
         internal static readonly FirebasePushNotificationManager Instance = new FirebasePushNotificationManager();
 
-        private readonly List<string> subscribedTopics = new List<string>();
-
         public event EventHandler<FirebasePushNotificationTokenEventArgs> OnTokenRefresh;
         public event EventHandler<FirebasePushNotificationResponseEventArgs> OnNotificationOpened;
         public event EventHandler<FirebasePushNotificationDataEventArgs> OnNotificationDeleted;
 
-        /// <summary>
-        /// The topics the app has subscribed to.
-        /// </summary>
-        public static IReadOnlyList<string> SubscribedTopics
-        {
-            get
-            {
-                lock (Instance.subscribedTopics)
-                {
-                    return Instance.subscribedTopics.ToArray();
-                }
-            }
-        }
-
         public void Subscribe(string topic)
         {
-            lock (subscribedTopics)
-            {
-                if (!subscribedTopics.Contains(topic))
-                {
-                    subscribedTopics.Add(topic);
-                }
-            }
             Console.WriteLine($"[push] subscribed to {topic}");
         }
 
@@ -116,14 +87,6 @@ namespace Plugin.FirebasePushNotification
         public static void RaiseNotificationOpened(IDictionary<string, object> data)
         {
             Instance.OnNotificationOpened?.Invoke(Instance, new FirebasePushNotificationResponseEventArgs(data));
-        }
-
-        /// <summary>
-        /// The user dismisses a notification carrying <paramref name="data"/>.
-        /// </summary>
-        public static void RaiseNotificationDeleted(IDictionary<string, object> data)
-        {
-            Instance.OnNotificationDeleted?.Invoke(Instance, new FirebasePushNotificationDataEventArgs(data));
         }
     }
 

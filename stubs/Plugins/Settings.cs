@@ -18,33 +18,16 @@ namespace Plugin.Settings.Abstractions
     {
         string GetValueOrDefault(string key, string defaultValue);
         int GetValueOrDefault(string key, int defaultValue);
-        bool GetValueOrDefault(string key, bool defaultValue);
-        long GetValueOrDefault(string key, long defaultValue);
-        decimal GetValueOrDefault(string key, decimal defaultValue);
-        double GetValueOrDefault(string key, double defaultValue);
         DateTime GetValueOrDefault(string key, DateTime defaultValue);
-        Guid GetValueOrDefault(string key, Guid defaultValue);
 
         /// <summary>
         /// Stores the value. Returns whether the stored value changed.
         /// </summary>
         bool AddOrUpdateValue(string key, string value);
         bool AddOrUpdateValue(string key, int value);
-        bool AddOrUpdateValue(string key, bool value);
-        bool AddOrUpdateValue(string key, long value);
-        bool AddOrUpdateValue(string key, decimal value);
-        bool AddOrUpdateValue(string key, double value);
         bool AddOrUpdateValue(string key, DateTime value);
-        bool AddOrUpdateValue(string key, Guid value);
 
         void Remove(string key);
-
-        /// <summary>
-        /// Removes every key.
-        /// </summary>
-        void Clear();
-
-        bool Contains(string key);
     }
 }
 
@@ -81,21 +64,11 @@ namespace Plugin.Settings
 
         public string GetValueOrDefault(string key, string defaultValue) => get(key, defaultValue, text => text);
         public int GetValueOrDefault(string key, int defaultValue) => get(key, defaultValue, text => int.Parse(text, CultureInfo.InvariantCulture));
-        public bool GetValueOrDefault(string key, bool defaultValue) => get(key, defaultValue, bool.Parse);
-        public long GetValueOrDefault(string key, long defaultValue) => get(key, defaultValue, text => long.Parse(text, CultureInfo.InvariantCulture));
-        public decimal GetValueOrDefault(string key, decimal defaultValue) => get(key, defaultValue, text => decimal.Parse(text, CultureInfo.InvariantCulture));
-        public double GetValueOrDefault(string key, double defaultValue) => get(key, defaultValue, text => double.Parse(text, CultureInfo.InvariantCulture));
         public DateTime GetValueOrDefault(string key, DateTime defaultValue) => get(key, defaultValue, text => DateTime.Parse(text, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind));
-        public Guid GetValueOrDefault(string key, Guid defaultValue) => get(key, defaultValue, Guid.Parse);
 
         public bool AddOrUpdateValue(string key, string value) => set(key, value);
         public bool AddOrUpdateValue(string key, int value) => set(key, value.ToString(CultureInfo.InvariantCulture));
-        public bool AddOrUpdateValue(string key, bool value) => set(key, value.ToString());
-        public bool AddOrUpdateValue(string key, long value) => set(key, value.ToString(CultureInfo.InvariantCulture));
-        public bool AddOrUpdateValue(string key, decimal value) => set(key, value.ToString(CultureInfo.InvariantCulture));
-        public bool AddOrUpdateValue(string key, double value) => set(key, value.ToString("R", CultureInfo.InvariantCulture));
         public bool AddOrUpdateValue(string key, DateTime value) => set(key, value.ToString("o", CultureInfo.InvariantCulture));
-        public bool AddOrUpdateValue(string key, Guid value) => set(key, value.ToString());
 
         public void Remove(string key)
         {
@@ -105,23 +78,6 @@ namespace Plugin.Settings
                 {
                     save();
                 }
-            }
-        }
-
-        public void Clear()
-        {
-            lock (gate)
-            {
-                load().Clear();
-                save();
-            }
-        }
-
-        public bool Contains(string key)
-        {
-            lock (gate)
-            {
-                return load().ContainsKey(key);
             }
         }
 
