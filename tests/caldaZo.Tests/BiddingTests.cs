@@ -403,8 +403,11 @@ namespace caldaZo.Tests
             var list = Ui.Top;
             Ui.All<Button>(row).First(b => b.Text == button).SendClicked();
             Ui.WaitFor(() => Ui.Top is MyItemsPage && Ui.All<FlowListView>(Ui.Top).Any(), button);
-            var items = Cells<MyItemsListCell>(Ui.Top).Select(c => ((ItemListerPublic)c.BindingContext).Title + ": " + Ui.Text(c).Split('\n')[2]
-                + string.Concat(Ui.Text(c).Split('\n').Where(l => l.StartsWith("Sold For")).Select(l => " (" + l + ")"))).ToList();
+            var items = Cells<MyItemsListCell>(Ui.Top).Select(c =>
+            {
+                var lines = Ui.Text(c).Split('\n');
+                return ((ItemListerPublic)c.BindingContext).Title + ": " + lines[2] + string.Concat(lines.Where(l => l.StartsWith("Sold For")).Select(l => " (" + l + ")"));
+            }).ToList();
             Ui.Top.Navigation.PopAsync();
             Ui.WaitFor(() => Ui.Top == list, "My Auctions again");
             return items;
