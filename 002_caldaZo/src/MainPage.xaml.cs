@@ -203,7 +203,7 @@ namespace caldaZo
             App.MasterPage.AccountListView.HeightRequest = MasterPage.MenuRowHeight * App.MasterPageAccountList.Count + 10;
         }
 
-        public void NavigateTo(Type targetType, object[] args = null)
+        public void NavigateTo(Type targetType, params object[] args)
         {
             // With args null, the parameterless constructor is used.
             Detail = new NavigationPage((Page)Activator.CreateInstance(targetType, args));
