@@ -138,6 +138,8 @@ namespace caldaZo
 
 		AuctionSessionPublicMinimal AssObj { get; set; }
 
+		SessionDetails latestSessionDetails = null;
+
 		public SessionItemListPage(AuctionSessionPublicMinimal ass)
 		{
 			AssObj = ass;
@@ -183,6 +185,16 @@ namespace caldaZo
 			{
 				updateTopSection(result);
 				updateList(result.items);
+
+				// A session first shown without items moves its header onto the list once items arrive.
+				if(itemFlowListView.Parent == null && result.items.Count > 0 && mainStacklayout.Children.FirstOrDefault() is ScrollView emptyScrollView && emptyScrollView.Content is StackLayout emptyStack && emptyStack.Children.FirstOrDefault() is StackLayout headerStackLayout)
+				{
+					emptyStack.Children.Remove(headerStackLayout);
+					mainStacklayout.Children.Clear();
+					itemFlowListView.Header = new StackLayout() { HorizontalOptions = LayoutOptions.Center, WidthRequest = Xamarin.Forms.Application.Current.MainPage.Width, Children = { headerStackLayout } };
+					mainStacklayout.Children.Add(itemFlowListView);
+					headerStackLayout.Children.Add(noResults);
+				}
 
 				noResults.IsVisible = result.items.Count == 0;
 			}
@@ -579,6 +591,8 @@ namespace caldaZo
 		/// </summary>
 		private void updateTopSection(SessionDetails auctionSessionDetails)
 		{
+			latestSessionDetails = auctionSessionDetails;
+
 			// Hide everything
 			topButton.IsVisible = false;
 			top2Button.IsVisible = false;
@@ -738,21 +752,21 @@ namespace caldaZo
 				// Top interactive content area.
 				updateTopSection(auctionSessionDetails);
 
-				// The handlers capture the details passed to this first build. Later refreshes
-				// change only the header text and visibility.
+				// The handlers capture the details passed to this first build, except the approval
+				// status, which is read from the latest load.
 				topButton.Clicked += async (sender, e) => {
 					if(await Settings.IsLoggedIn())
 					{
-						if(auctionSessionDetails.auction.BidderApprovalStatus == BidderPublic.ApprovalStatusType.Denied)
+						if(latestSessionDetails.auction.BidderApprovalStatus == BidderPublic.ApprovalStatusType.Denied)
 						{
 							await Navigation.PushAsync(new ShowMessagePage("Approval Denied", "You have been denied from bidding in this auction.", "The auctioneer has looked over your details and has decided to deny you from participating in this particular auction.\n\nNote that this denial is only for this specific auction, your ability to bid in other auctions isn't impacted.\n\nFor more information on the approval process for this auction and / or the reason you have been denied please contact the auctioneer directly."));
 						}
-						else if(auctionSessionDetails.auction.BidderApprovalStatus == BidderPublic.ApprovalStatusType.Pending)
+						else if(latestSessionDetails.auction.BidderApprovalStatus == BidderPublic.ApprovalStatusType.Pending)
 						{
 							await Navigation.PushAsync(new ShowMessagePage("Approval Pending", "Your approval to bid in this auction is currently pending.", "The auctioneer knows you want to bid, but they want to check your details first.\n\nAfter the auctioneer checks your submitted information they will either approve or deny your request to bid in this auction."
 								+ "You will be sent an email to notify you when you have been approved(or denied).\n\nThank you for your patience. ", auctionSessionDetails.auction.SessionID));
 						}
-						else if(auctionSessionDetails.auction.BidderApprovalStatus == BidderPublic.ApprovalStatusType.CreditCardBlackListed)
+						else if(latestSessionDetails.auction.BidderApprovalStatus == BidderPublic.ApprovalStatusType.CreditCardBlackListed)
 						{
 							await Navigation.PushAsync(new ShowMessagePage("Approval Denied", "You have been denied from bidding in this auction.", "The credit card that was used at signup has been used by a different user that was blocked by this auctioneer. If you think this is a mistake, please contact the support staff by calling 1-800-555-0100 and we will investigate and resolve this issue.\n\nThe ability and decision to approve or deny a bidder is soley up to the auctioneer.\n\nNote that this denial is only for this specific auctioneer. Your ability to bid in other auctions from other auctioneers isn't impacted."));
 						}
