@@ -67,7 +67,7 @@ namespace caldaZo.components.views
             biddingStatusButton.SetBinding(Button.TextProperty, "BiddingStatusLabel");
             // Button background follows the bound status colour, so the model decides how each
             // bidding state looks.
-            biddingStatusButton.SetBinding(BackgroundColorProperty, "BiddingStatusColor");
+            biddingStatusButton.SetBinding(VisualElement.BackgroundColorProperty, "BiddingStatusColor");
             datetimeLabel.SetBinding(Label.TextProperty, "BiddingDateTime");
             sessionLabel.SetBinding(Label.TextProperty, "SessionTitle");
             cachedImage.SetBinding(CachedImage.SourceProperty, "ImageUrl");
