@@ -184,8 +184,11 @@ namespace caldaZo.Common.components.views
 			ReloadPagesList();
 			pagesPicker.PickerItemsSource = pages;
 			// Page entries are strings, so the selection uses the string form. A currentPage
-			// beyond the count selects nothing.
+			// beyond the count falls back to the first page.
 			pagesPicker.Picker.SelectedItem = currentPage.ToString();
+			if (pagesPicker.Picker.SelectedItem == null) {
+				pagesPicker.Picker.SelectedIndex = 0;
+			}
 			stack.Children.Add(pagesPicker);
 
 			// event handler for when the items per page is changed
