@@ -707,9 +707,8 @@ namespace caldaZo.pages
                     };
 
                     // Hides every shipping control while "same address" is on. Turning it off
-                    // restores them, choosing the province control by whether the saved profile
-                    // has a shipping province. The choice does not depend on the currently
-                    // selected country.
+                    // restores them, choosing the province control by whether the currently
+                    // selected shipping country has child locations.
                     sameShippingAddressSwitch.Toggled += (object o, ToggledEventArgs e) =>
                     {
                         if (e.Value)
@@ -728,7 +727,7 @@ namespace caldaZo.pages
                             shippingCountryPicker.IsVisible = true;
                             addressSEntry.IsVisible = true;
                             citySEntry.IsVisible = true;
-                            if (_accountDetails.ShippingProvinceLocationID > 0 || !string.IsNullOrWhiteSpace(_accountDetails.ShippingProvince))
+                            if (shippingCountryPicker.Picker.SelectedItem == null || locations.FindAll(x => x.ParentLocationID == ((Location)shippingCountryPicker.Picker.SelectedItem).LocationID).Count > 0)
                             {
                                 shippingProvincePicker.IsVisible = true;
                             }
@@ -927,9 +926,18 @@ namespace caldaZo.pages
 
                             // The same Account endpoint is used with PUT to save. The body carries
                             // the whole form, not just the changed fields.
-                            HttpResponseMessage response = await Api.SendRequestAsync(HttpMethod.Put, App.ApplicationSetting.AppEndpoints.CommonAPI + Endpoints.Account, body);
+                            HttpResponseMessage response;
+                            try
+                            {
+                                response = await Api.SendRequestAsync(HttpMethod.Put, App.ApplicationSetting.AppEndpoints.CommonAPI + Endpoints.Account, body);
+                            }
+                            catch (Exception ex)
+                            {
+                                App.GoogleAnalytics.SendException(ex);
+                                response = null;
+                            }
 
-                            if (response.IsSuccessStatusCode)
+                            if (response != null && response.IsSuccessStatusCode)
                             {
                                 await DisplayAlert(AppResources.Success, "Successfully Updated!", AppResources.OkButtonText);
                                 // Calls OnAppearing directly, which reloads the profile and
