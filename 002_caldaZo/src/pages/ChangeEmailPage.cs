@@ -116,8 +116,8 @@ namespace caldaZo.pages
 
                                 var response = await library.logic.Api.SendRequestAsync(System.Net.Http.HttpMethod.Put, App.ApplicationSetting.AppEndpoints.CommonAPI + Endpoints.Account_ChangeEmail, signInDict);
                                 // The indicator is hidden only after the request returns. If
-                                // SendRequestAsync throws, control jumps to the catch and the
-                                // indicator stays visible.
+                                // SendRequestAsync throws, control jumps to the catch, which
+                                // hides the indicator.
                                 _activityIndicator.IsVisible = false;
                                 if (response.IsSuccessStatusCode == false)
                                 {
@@ -167,14 +167,17 @@ namespace caldaZo.pages
                             // user comes back here after signing in.
                             await Navigation.PushAsync(new SignInPage(null, null));
                         }
-                        // This line is skipped if anything above throws, so after an exception the
-                        // button stays disabled until the page is rebuilt.
+                        // This line is skipped if anything above throws; the catch then re-enables
+                        // the button.
                         submit.IsEnabled = true;
                     }
                     catch (Exception ex)
                     {
-                        // Exceptions are only reported to analytics. The user sees no alert.
+                        // Exceptions are reported to analytics and the user sees a general error alert.
                         App.GoogleAnalytics.SendException(ex);
+                        _activityIndicator.IsVisible = false;
+                        submit.IsEnabled = true;
+                        await DisplayAlert(AppResources.ErrorMessageTitle, AppResources.GeneralUnknownErrorMessage, AppResources.OkButtonText);
                     }
                 };
                 mainLayout.Children.Add(submit);
