@@ -134,8 +134,8 @@ namespace caldaZo.pages
                                 // confirmation entry is checked on the device and never sent.
                                 var data = await caldaZo.library.logic.Api.SendRequestAsync(HttpMethod.Put, App.ApplicationSetting.AppEndpoints.CommonAPI + Endpoints.Account_ChangePassword, formup);
 
-                                // Skipped if the request throws, which leaves the indicator
-                                // visible.
+                                // Skipped if the request throws. The catch below then hides
+                                // the indicator.
                                 _activityIndicator.IsVisible = false;
 
                                 if (data.IsSuccessStatusCode)
@@ -201,12 +201,15 @@ namespace caldaZo.pages
                         }
 
                         // Reached only when nothing above throws. An exception skips this line,
-                        // and the button stays disabled.
+                        // and the catch below enables the button again.
                         submit.IsEnabled = true;
                     }
                     catch (Exception ex)
                     {
                         App.GoogleAnalytics.SendException(ex);
+                        _activityIndicator.IsVisible = false;
+                        submit.IsEnabled = true;
+                        await DisplayAlert(AppResources.ErrorMessageTitle, AppResources.GeneralUnknownErrorMessage, AppResources.OkButtonText);
                     }
                 };
 
