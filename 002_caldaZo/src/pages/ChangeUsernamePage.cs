@@ -118,7 +118,7 @@ namespace caldaZo.pages
 
 									// The server's error codes are matched exactly; any other code
 									// gets the general unknown-error message.
-									switch (response.ErrorMessage)
+									switch (response?.ErrorMessage)
 									{
 										case "account.username-invalid":
 											await DisplayAlert(AppResources.ErrorMessageTitle, "Username must be 3-20 characters, letter and numbers and not vulgar.", AppResources.OkButtonText);
@@ -159,8 +159,11 @@ namespace caldaZo.pages
 					}
 					catch (Exception ex)
 					{
-						// Exceptions are reported to analytics and not shown to the user.
+						// Exceptions are reported to analytics, the button is enabled again and
+						// the user is shown a general error.
 						App.GoogleAnalytics.SendException(ex);
+						submit.IsEnabled = true;
+						await DisplayAlert(AppResources.ErrorMessageTitle, AppResources.GeneralUnknownErrorMessage, AppResources.OkButtonText);
 					}
 				};
 
