@@ -290,10 +290,11 @@ namespace caldaZo.pages
             // well.
             if (getApprovedData.AuctionApproval.EnableSpendingLimit)
             {
-                if (string.IsNullOrWhiteSpace(spendingLimitEntry.Entry.Text))
+                if (string.IsNullOrWhiteSpace(spendingLimitEntry.Entry.Text) ||
+                    !decimal.TryParse(spendingLimitEntry.Entry.Text, out _))
                 {
                     valid = false;
-                    validationErrors += "Spending limit required.\n";
+                    validationErrors += "Spending limit required or invalid.\n";
                 }
             }
 
@@ -594,10 +595,11 @@ namespace caldaZo.pages
                     putBidderPublic.Bidder.SettlingAgentContactPhone = settlingAgentPhoneEntry.Entry.Text;
                 }
 
-                // The membership ID is sent whenever an explanation text exists, not on
-                // SignUpRequiresMembershipID, so it can be sent even when validation never
+                // The membership ID is sent whenever an explanation text exists or
+                // SignUpRequiresMembershipID is set, so it can be sent even when validation never
                 // required it.
-                if (!string.IsNullOrWhiteSpace(getApprovedData.AuctionApproval.SignUpMembershipExplanation))
+                if (getApprovedData.AuctionApproval.SignUpRequiresMembershipID ||
+                    !string.IsNullOrWhiteSpace(getApprovedData.AuctionApproval.SignUpMembershipExplanation))
                 {
                     putBidderPublic.Bidder.ExternalMembershipID = membershipIdEntry.Entry.Text;
                 }
