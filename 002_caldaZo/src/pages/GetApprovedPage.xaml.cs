@@ -295,7 +295,7 @@ namespace caldaZo.pages
         private void wPhone_TextChanged(object s, TextChangedEventArgs e) { workPhone = e.NewTextValue; }
         private void fax_TextChanged(object s, TextChangedEventArgs e) { fax = e.NewTextValue; }
 
-        private void idTypePicker_PropertyChanged(object s, EventArgs e) { idTypeIndex = shippingProvincePicker.Picker.SelectedIndex; }
+        private void idTypePicker_PropertyChanged(object s, EventArgs e) { idTypeIndex = idTypePicker.Picker.SelectedIndex; }
 
         private void idNumberTxt_TextChanged(object s, TextChangedEventArgs e) { idNumber = e.NewTextValue; }
         private void OnidNumberTxtCompleted(object s, EventArgs e) { idNumberEntry.Entry.Focus(); }
