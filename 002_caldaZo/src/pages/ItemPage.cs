@@ -886,16 +886,17 @@ namespace caldaZo.pages
         {
             try
             {
-                autoRefreshTokenSource = new System.Threading.CancellationTokenSource();
+                var refreshTokenSource = new System.Threading.CancellationTokenSource();
+                autoRefreshTokenSource = refreshTokenSource;
 
                 // A finished lot cancels at once, so the loop below never runs.
                 if (item.details.SessionIsConcluded || item.details.CurrentBidIsWinner || (BiddingState.BiddingStateType)Enum.Parse(typeof(BiddingState.BiddingStateType), item.details.BiddingState) == BiddingState.BiddingStateType.Finished) autoRefreshTokenSource.Cancel(); // end timer if auction is in the past
 
-                while (!autoRefreshTokenSource.Token.IsCancellationRequested) // if this page gets closed then the timer stops
+                while (!refreshTokenSource.Token.IsCancellationRequested) // if this page gets closed then the timer stops
                 {
                     // The token is checked before every wait, and the 20-second delay throws when
                     // the page disappears or RefreshData cancels. The catch below ends the loop.
-                    await Task.Delay(TimeSpan.FromSeconds(_autoRefreshInterval), autoRefreshTokenSource.Token);
+                    await Task.Delay(TimeSpan.FromSeconds(_autoRefreshInterval), refreshTokenSource.Token);
                     // A poll is skipped while a rebuild is in progress, so fetches do not overlap
                     // with RefreshData.
                     if(!_isRefreshing)
