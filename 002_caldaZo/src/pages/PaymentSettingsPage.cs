@@ -160,8 +160,8 @@ namespace caldaZo.pages
                 // Hide Loading
                 _activityIndicator.IsVisible = false;
 
-                // On a non-success status paymentSettingsObj keeps its previous value, so
-                // RefreshData may redraw the last loaded cards instead of showing the error view.
+                // On a non-success status paymentSettingsObj is cleared, so RefreshData shows
+                // the error view instead of the last loaded cards.
                 if (response.IsSuccessStatusCode)
                 {
                     var content = await response.Content.ReadAsStringAsync();
@@ -179,6 +179,8 @@ namespace caldaZo.pages
                 }
                 else
                 {
+                    paymentSettingsObj = null;
+
                     return false;
                 }
             }
@@ -273,6 +275,8 @@ namespace caldaZo.pages
                             // own card's ID.
                             deleteButton.Clicked += async (sender, e) =>
                             {
+                                try
+                                {
                                 if (await DisplayAlert("Delete Confirmation", "Are you sure you want to delete this card?", "Delete Card", "Cancel"))
                                 {
                                     var response = await library.logic.Api.SendRequestAsync(HttpMethod.Delete, App.ApplicationSetting.AppEndpoints.CommonAPI + resources.Endpoints.Payments, new Dictionary<string, object>
@@ -292,6 +296,13 @@ namespace caldaZo.pages
                                     {
                                         await Application.Current.MainPage.DisplayAlert(resources.AppResources.ErrorMessageTitle, resources.AppResources.GeneralUnknownErrorMessage, resources.AppResources.OkButtonText);
                                     }                                    
+                                }
+                                }
+                                catch (Exception ex)
+                                {
+                                    App.GoogleAnalytics.SendException(ex);
+
+                                    await Application.Current.MainPage.DisplayAlert(resources.AppResources.ErrorMessageTitle, resources.AppResources.GeneralUnknownErrorMessage, resources.AppResources.OkButtonText);
                                 }
                             };
 
