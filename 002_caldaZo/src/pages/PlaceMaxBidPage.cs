@@ -328,9 +328,11 @@ namespace caldaZo.pages
             int totalQuantity = 0;
             decimal totalAmount = 0;
 
-            // Iterating ChoiceItemIds here needs it to be non-null, unlike the null checks in the
-            // label code above. Find returns null for an id that is missing from GroupedItems, and
-            // reading Quantity from it then throws.
+            // Without choice ids the item's own quantity is used. Find returns null for an id
+            // that is missing from GroupedItems, and reading Quantity from it then throws.
+            if (maxBid.ChoiceItemIds == null)
+                totalQuantity = itemPage.details.Quantity;
+            else
             foreach (var itemID in maxBid.ChoiceItemIds)
             {
                 totalQuantity += itemPage.details.GroupedItems.Find(x => x.ItemID == itemID).Quantity;
@@ -698,12 +700,13 @@ namespace caldaZo.pages
             }
 
             // Subscribed on every build. Because initialize runs on each OnAppearing and the
-            // button is created only once in the constructor, each further appearance adds another
-            // handler, and a single tap then submits that many times.
+            // button is created only once in the constructor, the previous handler is removed
+            // first so a single tap submits once.
+            placeBidButton.Clicked -= placeBid;
             placeBidButton.Clicked += placeBid;
 
-            // Added, not replaced. A rebuild appends another ScrollView beneath any form that is
-            // already present.
+            // Replaced, not added. A rebuild clears any form that is already present.
+            mainStacklayout.Children.Clear();
             mainStacklayout.Children.Add(new ScrollView()
             {
                 Content = confirmPageMainLayout,
@@ -798,13 +801,17 @@ namespace caldaZo.pages
                             var jsonResult = await apiResult.Content.ReadAsStringAsync();
                             // A body whose outbid flag is true shows the outbid result. An empty
                             // body shows the normal success result. A non-empty body without that
-                            // flag shows no result view, and the form stays as it was.
+                            // flag also shows the normal success result.
                             if (!String.IsNullOrWhiteSpace(jsonResult))
                             {
                                 var objResult = JsonConvert.DeserializeObject<BidResponseObj>(jsonResult);
                                 if (objResult != null && objResult.outbid == true)
                                 {
                                     showBidResult(maxBid, itemPage.details.ItemID, true);
+                                }
+                                else
+                                {
+                                    showBidResult(maxBid, itemPage.details.ItemID);
                                 }
                             }
                             else
