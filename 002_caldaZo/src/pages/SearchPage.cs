@@ -170,6 +170,7 @@ namespace caldaZo.pages
             if (string.IsNullOrWhiteSpace(queryEntry.Text) && (categoryID == null || categoryID <= 0) && (countryLocationID == null || countryLocationID <= 0) && (auctionSessionTypeID == null || auctionSessionTypeID <= 0) && (auctioneerID == null || auctioneerID <= 0))
             {
                 clear();
+                searchObj = null;
                 noItemsFoundLabel.Text = "Enter a search query or set some filters to begin";
                 // This returns true, not false, so initialize still loads filters and builds the
                 // UI instead of showing the error view for an empty search.
@@ -457,10 +458,16 @@ namespace caldaZo.pages
             }
             else
             {
-                var selectedItem = filtersObj.CategoryResults.Find(x => x.Value == categoryID);
+                var selectedItem = filtersObj.CategoryResults?.Find(x => x.Value == categoryID);
                 // This selects by the same "Name (Count)" text that was added to the items above.
                 // It is the only way the row is matched.
-                categoryPicker.Picker.SelectedItem = selectedItem.Name + " (" + selectedItem.Count + ")";
+                if (selectedItem != null)
+                    categoryPicker.Picker.SelectedItem = selectedItem.Name + " (" + selectedItem.Count + ")";
+                else
+                {
+                    categoryID = null;
+                    categoryPicker.Picker.SelectedIndex = 0;
+                }
             }
 
 
@@ -494,8 +501,14 @@ namespace caldaZo.pages
             }
             else
             {
-                var selectedItem = filtersObj.CountryLocationResults.Find(x => x.Value == countryLocationID);
-                countryPicker.Picker.SelectedItem = selectedItem.Name + " (" + selectedItem.Count + ")";
+                var selectedItem = filtersObj.CountryLocationResults?.Find(x => x.Value == countryLocationID);
+                if (selectedItem != null)
+                    countryPicker.Picker.SelectedItem = selectedItem.Name + " (" + selectedItem.Count + ")";
+                else
+                {
+                    countryLocationID = null;
+                    countryPicker.Picker.SelectedIndex = 0;
+                }
             }
 
             //AUction TYpe Filter
@@ -527,8 +540,14 @@ namespace caldaZo.pages
             }
             else
             {
-                var selectedItem = filtersObj.SessionTypeResults.Find(x => x.Value == auctionSessionTypeID);
-                auctionTypePicker.Picker.SelectedItem = selectedItem.Name + " (" + selectedItem.Count + ")";
+                var selectedItem = filtersObj.SessionTypeResults?.Find(x => x.Value == auctionSessionTypeID);
+                if (selectedItem != null)
+                    auctionTypePicker.Picker.SelectedItem = selectedItem.Name + " (" + selectedItem.Count + ")";
+                else
+                {
+                    auctionSessionTypeID = null;
+                    auctionTypePicker.Picker.SelectedIndex = 0;
+                }
             }
 
             //Auctioneer Filter
@@ -560,8 +579,14 @@ namespace caldaZo.pages
             }
             else
             {
-                var selectedItem = filtersObj.AuctioneerResults.Find(x => x.Value == auctioneerID);
-                auctioneerPicker.Picker.SelectedItem = selectedItem.Name + " (" + selectedItem.Count + ")";
+                var selectedItem = filtersObj.AuctioneerResults?.Find(x => x.Value == auctioneerID);
+                if (selectedItem != null)
+                    auctioneerPicker.Picker.SelectedItem = selectedItem.Name + " (" + selectedItem.Count + ")";
+                else
+                {
+                    auctioneerID = null;
+                    auctioneerPicker.Picker.SelectedIndex = 0;
+                }
             }
         }
 
