@@ -353,6 +353,9 @@ namespace caldaZo.pages
                     catch(Exception ex)
                     {
                         App.GoogleAnalytics.SendException(ex);
+                        _activityIndicator.IsVisible = false;
+                        SubmitButton.IsEnabled = true;
+                        await DisplayAlert(AppResources.ErrorMessageTitle, AppResources.GeneralUnknownErrorMessage, AppResources.OkButtonText);
                     }
                 };
 
