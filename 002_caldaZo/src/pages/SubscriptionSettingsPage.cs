@@ -604,7 +604,24 @@ namespace caldaZo.pages
                                             FontFamily = Constants.FontFamily,
                                             FontSize = Device.RuntimePlatform == "iOS" ? 13 : 14,
                                         },
-                                        verifyCellPhoneLabel,
+                                        new Label()
+                                        {
+                                            Text = verifyCellPhoneLabel.Text,
+                                            TextColor = verifyCellPhoneLabel.TextColor,
+                                            HorizontalTextAlignment = verifyCellPhoneLabel.HorizontalTextAlignment,
+                                            HorizontalOptions = verifyCellPhoneLabel.HorizontalOptions,
+                                            WidthRequest = verifyCellPhoneLabel.WidthRequest,
+                                            FontFamily = verifyCellPhoneLabel.FontFamily,
+                                            FontSize = verifyCellPhoneLabel.FontSize,
+                                            IsVisible = verifyCellPhoneLabel.IsVisible,
+                                            GestureRecognizers =
+                                            {
+                                                new TapGestureRecognizer()
+                                                {
+                                                    Command = ((TapGestureRecognizer)verifyCellPhoneLabel.GestureRecognizers[0]).Command,
+                                                },
+                                            },
+                                        },
                                         SubscribedSmsSwitch,
                                     },
                                 },
@@ -934,16 +951,25 @@ namespace caldaZo.pages
                         // The profile kept in _registrantSiteProfile is not updated after saving,
                         // so the switches remain the only record of the new state until the next
                         // refresh.
-                        var requestMessage = await Api.SendRequestAsync(HttpMethod.Put, App.ApplicationSetting.AppEndpoints.CommonAPI + Endpoints.Account_Subscriptions, request);
+                        try
+                        {
+                            var requestMessage = await Api.SendRequestAsync(HttpMethod.Put, App.ApplicationSetting.AppEndpoints.CommonAPI + Endpoints.Account_Subscriptions, request);
 
-                        // Only the status code is checked. The response body is not read, so the
-                        // server's stored values are not re-read into the form.
-                        if (requestMessage.IsSuccessStatusCode)
-                        {
-                            await DisplayAlert(AppResources.Success, "Successfully Updated!", AppResources.OkButtonText);
+                            // Only the status code is checked. The response body is not read, so the
+                            // server's stored values are not re-read into the form.
+                            if (requestMessage.IsSuccessStatusCode)
+                            {
+                                await DisplayAlert(AppResources.Success, "Successfully Updated!", AppResources.OkButtonText);
+                            }
+                            else
+                            {
+                                await DisplayAlert(AppResources.ErrorMessageTitle, AppResources.GeneralUnknownErrorMessage, AppResources.OkButtonText);
+                            }
                         }
-                        else
+                        catch (Exception ex)
                         {
+                            App.GoogleAnalytics.SendException(ex);
+
                             await DisplayAlert(AppResources.ErrorMessageTitle, AppResources.GeneralUnknownErrorMessage, AppResources.OkButtonText);
                         }
                     };
