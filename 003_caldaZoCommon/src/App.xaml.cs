@@ -28,6 +28,7 @@ namespace caldaZo.Common
         public static IFirebaseAnalytics GoogleAnalytics;
         public static string FirebaseToken = "";
         public static bool VersionChecked = false;
+        private static bool _pushHandlersAdded;
         public static List<MasterPageItem> MasterPageAuctionList = new List<MasterPageItem>
         {
             new MasterPageItem
@@ -160,6 +161,11 @@ namespace caldaZo.Common
         {
             //FB
             CrossFirebasePushNotification.Current.Subscribe("general");
+            if (_pushHandlersAdded)
+            {
+                return;
+            }
+            _pushHandlersAdded = true;
             CrossFirebasePushNotification.Current.OnTokenRefresh += (s, p) =>
             {
                 // This holds the latest token. It stays empty until the first refresh event fires.
