@@ -21,9 +21,9 @@ namespace caldaZo.Common
         public MainPage()
         {
             InitializeComponent();
-            // Existing instances are reused, so a new MainPage keeps the same menu page and detail
-            // stack.
-            App.MasterPage = App.MasterPage ?? new MasterPage();
+            // The existing detail stack is reused, so a new MainPage keeps it. The menu page is
+            // always built anew so that its list views carry only this page's handlers.
+            App.MasterPage = new MasterPage();
             App.MainPageDetail = App.MainPageDetail ?? new NavigationPage(new SessionListPage());
             Flyout = App.MasterPage;
             Detail = App.MainPageDetail;
