@@ -37,6 +37,7 @@ namespace caldaZo.Common.components.elements
                 _imageStack.Orientation = StackOrientation.Horizontal;
 
                 List<Tuple<GalleryItemType, string>> mediaList = new List<Tuple<GalleryItemType, string>>();
+                if (itemDetails.MediaUrls != null)
                 foreach (var media in itemDetails.MediaUrls)
                 {
                     if (!string.IsNullOrEmpty(media.ContentType))
