@@ -87,8 +87,8 @@ namespace caldaZo.Common.components.views
             {
                 lotQuery = lotSearchEntry.Entry.Text;
                 // A lot lookup from the keyboard clears the text search and resets to page 1, so
-                // the two filters are not combined. The Find Lot button goes straight to submit
-                // and does neither.
+                // the two filters are not combined. The Find Lot button does the same before
+                // submitting.
                 searchQuery = "";
                 currentPage = 1;
                 submit();
@@ -105,7 +105,12 @@ namespace caldaZo.Common.components.views
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
                 WidthRequest = 100
             };
-            lotButton.Clicked += OnSubmitButton_Tapped; ;
+            lotButton.Clicked += (s, e) =>
+            {
+                searchQuery = "";
+                currentPage = 1;
+                submit();
+            };
 
             stack.Children.Add(lotButton);
 
