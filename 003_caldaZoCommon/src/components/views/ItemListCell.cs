@@ -435,5 +435,12 @@ namespace caldaZo.Common.components.views
                 parentSessionItemListPage.LastSelectedItem = item;
             }
         }
+
+        protected override void OnBindingContextChanged()
+        {
+            base.OnBindingContextChanged();
+            notifyImage.SetBinding(Image.SourceProperty, "SubscribeUrl");
+            bookmarkImg.SetBinding(Image.SourceProperty, "BookmarkUrl");
+        }
     }
 }
