@@ -869,10 +869,10 @@ namespace caldaZo.Common.pages
                             addressSEntry.IsVisible = true;
                             citySEntry.IsVisible = true;
 
-                            // Chooses which province control to show from the saved account data,
-                            // not from the current country selection, so the shown control can
-                            // differ from what the country logic chose.
-                            if ((_accountDetails.ShippingProvinceLocationID != null && (int)_accountDetails.ShippingProvinceLocationID > 0) || !string.IsNullOrWhiteSpace(_accountDetails.ShippingProvince))
+                            // Chooses which province control to show from the current country
+                            // selection, matching what the country logic chose.
+                            var selectedShippingCountry = shippingCountryPicker.Picker.SelectedItem as Location;
+                            if (selectedShippingCountry == null || locations.Exists(x => x.ParentLocationID == selectedShippingCountry.LocationID))
                             {
                                 shippingProvincePicker.IsVisible = true;
                             }
@@ -1083,8 +1083,17 @@ namespace caldaZo.Common.pages
                                 }
                             }
 
-                            var response = await Api.SendRequestAsync(HttpMethod.Put, App.ApplicationSetting.AppEndpoints.CommonAPI + Endpoints.Account, arguments);
-                            if (response.IsSuccessStatusCode)
+                            HttpResponseMessage response;
+                            try
+                            {
+                                response = await Api.SendRequestAsync(HttpMethod.Put, App.ApplicationSetting.AppEndpoints.CommonAPI + Endpoints.Account, arguments);
+                            }
+                            catch (Exception ex)
+                            {
+                                App.GoogleAnalytics.SendException(ex);
+                                response = null;
+                            }
+                            if (response != null && response.IsSuccessStatusCode)
                             {
                                 await DisplayAlert(caldaZo.Common.resources.AppResources.Success, "Successfully Updated!", caldaZo.Common.resources.AppResources.OkButtonText);
                                 // Reloads from the server so the page shows what was saved,
