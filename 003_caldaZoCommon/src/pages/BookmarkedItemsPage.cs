@@ -386,10 +386,12 @@ namespace caldaZo.Common.pages
 		{
 			if (bookmarkedItems.bookmarkedItems.Count == 0) return;
 
-			countdownTokenSource = new CancellationTokenSource();
+			if ((countdownTokenSource != null) && (!countdownTokenSource.IsCancellationRequested)) countdownTokenSource.Cancel();
+			var tokenSource = new CancellationTokenSource();
+			countdownTokenSource = tokenSource;
 			var waitTimeMS = 500;
 
-			while (!countdownTokenSource.Token.IsCancellationRequested)
+			while (!tokenSource.Token.IsCancellationRequested)
 			{
 				foreach (var item in flvItems)
 				{
@@ -400,7 +402,7 @@ namespace caldaZo.Common.pages
 					}
 				}
 
-				await Task.Delay(TimeSpan.FromMilliseconds(waitTimeMS), countdownTokenSource.Token);
+				await Task.Delay(TimeSpan.FromMilliseconds(waitTimeMS), tokenSource.Token);
 			}
 		}
 
@@ -412,13 +414,15 @@ namespace caldaZo.Common.pages
 		{
 			if (bookmarkedItems.bookmarkedItems.Count == 0) return;
 
-			autoRefreshTokenSource = new CancellationTokenSource();
+			if ((autoRefreshTokenSource != null) && (!autoRefreshTokenSource.IsCancellationRequested)) autoRefreshTokenSource.Cancel();
+			var tokenSource = new CancellationTokenSource();
+			autoRefreshTokenSource = tokenSource;
 
 			if (isCurrent && (bookmarkedItems.bookmarkedItems.Count > 0))
 			{
-				while (!autoRefreshTokenSource.Token.IsCancellationRequested)
+				while (!tokenSource.Token.IsCancellationRequested)
 				{
-					await Task.Delay(TimeSpan.FromSeconds(AUTO_REFRESH_INTERVAL_SECONDS), autoRefreshTokenSource.Token);
+					await Task.Delay(TimeSpan.FromSeconds(AUTO_REFRESH_INTERVAL_SECONDS), tokenSource.Token);
 
 					// Refreshes the loaded items through Items.LoadItemsByIDData, using
 					// lastLoadedItem and the shown collection, rather than reloading a page.
