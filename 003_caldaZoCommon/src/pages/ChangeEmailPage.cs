@@ -187,9 +187,12 @@ namespace caldaZo.Common.pages
                     }
                     catch (Exception ex)
                     {
-                        // An exception in the handler is reported to analytics and not shown to
-                        // the user.
+                        // An exception in the handler is reported to analytics, and the user
+                        // sees the generic error message.
                         App.GoogleAnalytics.SendException(ex);
+                        _activityIndicator.IsVisible = false;
+                        submit.IsEnabled = true;
+                        await DisplayAlert(AppResources.ErrorMessageTitle, AppResources.GeneralUnknownErrorMessage, AppResources.OkButtonText);
                     }
                 };
                 stackLayout.Children.Add(submit);
