@@ -75,7 +75,7 @@ namespace caldaZo.Common.pages
                     {
                         // The button is disabled while the request is awaited so a second tap
                         // cannot send a second change. It is re-enabled only after the whole flow
-                        // below finishes.
+                        // below finishes or fails.
                         submit.IsEnabled = false;
 
                         // Signed-out users skip validation entirely and are sent to sign-in.
@@ -203,6 +203,7 @@ namespace caldaZo.Common.pages
                         // Exceptions from the click flow are only reported to analytics. The user
                         // sees no alert for them.
                         App.GoogleAnalytics.SendException(ex);
+                        submit.IsEnabled = true;
                     }
                 };
 
