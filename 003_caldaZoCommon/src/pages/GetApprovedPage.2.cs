@@ -169,9 +169,9 @@ namespace caldaZo.Common.pages
                                     suffixPicker.Picker.Items.Add(listItem);
                                 }
 
-                                // This suffix lookup goes through salutationList, not suffixList.
-                                // A stored suffix that is not a salutation key throws here.
-                                suffixPicker.Picker.SelectedItem = getApprovedData.Bidder != null && !string.IsNullOrWhiteSpace(getApprovedData.Bidder.Suffix) ? salutationList[getApprovedData.Bidder.Suffix] : "";
+                                // This suffix lookup goes through suffixList.
+                                // A stored suffix that is not a suffix key throws here.
+                                suffixPicker.Picker.SelectedItem = getApprovedData.Bidder != null && !string.IsNullOrWhiteSpace(getApprovedData.Bidder.Suffix) ? suffixList[getApprovedData.Bidder.Suffix] : "";
                                 layout.Children.Add(suffixPicker);
                                 suffixPicker.Picker.SelectedIndexChanged += (s, e) => { suffix = suffixPicker.Picker.SelectedItem != null ? suffixPicker.Picker.SelectedItem.ToString() : ""; };
                             }
@@ -974,9 +974,8 @@ namespace caldaZo.Common.pages
                             preferredPaymentPicker.Picker.SelectedIndex = prefereredPaymentIndex;
                         }
 
-                        // PreferredPaymentMethods is dereferenced here before the null check
-                        // inside. A null list throws at this point.
-                        if (!getApprovedData.AuctionApproval.UserIsVIP && getApprovedData.AuctionApproval.SignUpRequiresPreferredPaymentType && getApprovedData.AuctionApproval.PreferredPaymentMethods.Count > 0)
+                        // PreferredPaymentMethods is checked for null before its count is read.
+                        if (!getApprovedData.AuctionApproval.UserIsVIP && getApprovedData.AuctionApproval.SignUpRequiresPreferredPaymentType && getApprovedData.AuctionApproval.PreferredPaymentMethods != null && getApprovedData.AuctionApproval.PreferredPaymentMethods.Count > 0)
                         {
                             layout.Children.Add(new Separator(50, 30));
 
@@ -1035,15 +1034,16 @@ namespace caldaZo.Common.pages
                         }
                         else
                         {
-                            // Bidder is dereferenced without a null check from here on. The form
-                            // assumes a bidder record exists.
-                            if (getApprovedData.Bidder.IsNewBidder
+                            // Bidder is checked for null before each use, since a bidder record
+                            // may be missing.
+                            if (getApprovedData.Bidder != null && getApprovedData.Bidder.IsNewBidder
                             && getApprovedData.AuctionApproval.DefaultSpendingLimitNewBidder.HasValue)
                             {
                                 spendingLimitAmount = getApprovedData.AuctionApproval.DefaultSpendingLimitNewBidder.Value;
                                 spendingLimitEntry.IsEnabled = false;
                             }
                             else if (getApprovedData.AuctionApproval.DefaultSpendingLimitToPrior
+                            && getApprovedData.Bidder != null
                             && getApprovedData.Bidder.HasLastApprovedAuctionSpendingLimit
                             && getApprovedData.Bidder.PreviousBidderSpendingLimit.HasValue)
                             {
@@ -1068,6 +1068,7 @@ namespace caldaZo.Common.pages
                             // prior value is missing, or the prefill is on with no default and
                             // editing is not allowed.
                             if(!getApprovedData.AuctionApproval.DefaultSpendingLimitToPrior 
+                            || getApprovedData.Bidder == null
                             || !getApprovedData.Bidder.HasLastApprovedAuctionSpendingLimit
                             || getApprovedData.Bidder.PreviousBidderSpendingLimit.HasValue)
                             {
@@ -1108,7 +1109,7 @@ namespace caldaZo.Common.pages
                                             HorizontalOptions = LayoutOptions.Center
                                         });
                                     }
-                                    else if (getApprovedData.Bidder.IsNewBidder)
+                                    else if (getApprovedData.Bidder != null && getApprovedData.Bidder.IsNewBidder)
                                     {
                                         layout.Children.Add(new Label
                                         {
@@ -1447,11 +1448,14 @@ namespace caldaZo.Common.pages
                             });
                         }
 
-                        // Bidder is dereferenced here as well. The three notification toggles are
-                        // set even when they are not added for VIPs.
-                        outbidEmail.radioButtonYes.IsChecked = getApprovedData.Bidder.EnableOutBidNotification;
-                        outbidText.radioButtonYes.IsChecked = getApprovedData.Bidder.EnableOutbidSmsAlert;
-                        reminderEmail.radioButtonYes.IsChecked = getApprovedData.Bidder.EnableAuctionSessionReminder;
+                        // The three notification toggles are set from the bidder record when one
+                        // exists, even when they are not added for VIPs.
+                        if (getApprovedData.Bidder != null)
+                        {
+                            outbidEmail.radioButtonYes.IsChecked = getApprovedData.Bidder.EnableOutBidNotification;
+                            outbidText.radioButtonYes.IsChecked = getApprovedData.Bidder.EnableOutbidSmsAlert;
+                            reminderEmail.radioButtonYes.IsChecked = getApprovedData.Bidder.EnableAuctionSessionReminder;
+                        }
 
                         if (!getApprovedData.AuctionApproval.UserIsVIP)
                         {
