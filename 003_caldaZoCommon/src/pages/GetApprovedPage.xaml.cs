@@ -270,7 +270,7 @@ namespace caldaZo.Common.pages
 
                 // Fewer than 5 characters is rejected because getSubmitData reads the month from
                 // characters 0–1 and the year from characters 3–4, as in "MM/YY".
-                if (string.IsNullOrWhiteSpace(this.newCardExpiryEntry.Entry.Text) || (this.newCardExpiryEntry.Entry.Text.Length < 5))
+                if (string.IsNullOrWhiteSpace(this.newCardExpiryEntry.Entry.Text) || (this.newCardExpiryEntry.Entry.Text.Length < 5) || !int.TryParse(this.newCardExpiryEntry.Entry.Text.Substring(0, 2), out _) || !int.TryParse(this.newCardExpiryEntry.Entry.Text.Substring(3, 2), out _))
                 {
                     result = false;
                     message += "Credit card expiry required or invalid.\n";
@@ -325,7 +325,7 @@ namespace caldaZo.Common.pages
             {
                 // Skipped only when the auction defaults to the prior limit, the bidder has a last
                 // approved limit, and PreviousBidderSpendingLimit is null.
-                if (getApprovedData.AuctionApproval.DefaultSpendingLimitToPrior == false || getApprovedData.Bidder.HasLastApprovedAuctionSpendingLimit == false || getApprovedData.Bidder.PreviousBidderSpendingLimit != null)
+                if (getApprovedData.AuctionApproval.DefaultSpendingLimitToPrior == false || getApprovedData.Bidder == null || getApprovedData.Bidder.HasLastApprovedAuctionSpendingLimit == false || getApprovedData.Bidder.PreviousBidderSpendingLimit != null)
                 {
                     // Not using default spending 
                     if (!getApprovedData.AuctionApproval.SpendingLimitPrefill || !(getApprovedData.AuctionApproval.DefaultSpendingLimit <= Decimal.Zero) || getApprovedData.AuctionApproval.SpendingLimitAllowEdit)
@@ -337,6 +337,12 @@ namespace caldaZo.Common.pages
                             message += "Spending limit required.\n";
                         }
                     }
+                }
+
+                if (!string.IsNullOrWhiteSpace(this.spendingLimitEntry.Entry.Text) && !decimal.TryParse(this.spendingLimitEntry.Entry.Text, out _))
+                {
+                    result = false;
+                    message += "Spending limit is invalid.\n";
                 }
             }
 
