@@ -202,7 +202,7 @@ namespace caldaZo.Common.pages
                         Margin = new Thickness(0, 2, 0, 0),
                         HorizontalOptions = LayoutOptions.End,
                         WidthRequest = 150,
-                        HeightRequest = Device.RuntimePlatform == Device.iOS ? 25 : 0
+                        HeightRequest = Device.RuntimePlatform == Device.iOS ? 25 : -1
                     };
 
                     if (Device.RuntimePlatform == Device.iOS)
@@ -1696,7 +1696,7 @@ namespace caldaZo.Common.pages
         {
             // The source is assigned before the early cancel below so OnDisappearing and
             // RefreshData can always reach the current loop.
-            autoRefreshTokenSource = new CancellationTokenSource();
+            var loopTokenSource = autoRefreshTokenSource = new CancellationTokenSource();
 
             //don't need to refresh on closed bidding
             if( item.details.SessionIsConcluded 
@@ -1708,21 +1708,23 @@ namespace caldaZo.Common.pages
             }
                 
 
-            while (!autoRefreshTokenSource.Token.IsCancellationRequested)
+            while (!loopTokenSource.Token.IsCancellationRequested)
             {
                
 				// Task.Delay throws TaskCanceledException when the token is cancelled mid-wait, so
 				// a cancelled loop ends by faulting this task rather than by leaving the while
 				// condition; callers do not await it, so the exception is not observed here.
-				await Task.Delay(TimeSpan.FromSeconds(_autoRefreshInterval), autoRefreshTokenSource.Token);
+				await Task.Delay(TimeSpan.FromSeconds(_autoRefreshInterval), loopTokenSource.Token);
 
 				// _isRefreshing is true only while RefreshData runs, so a tick that lands during a
 				// rebuild is skipped rather than fetching twice.
 				if (!this._isRefreshing)
 				{
-					// _getData returns null on a failed request or an exception, and the next line
-					// reads data.details without a check.
+					// _getData returns null on a failed request or an exception; that tick is
+					// skipped and the next one tries again.
 					var data = await _getData(); //check for new data without refreshing the page
+					if (data == null)
+						continue;
 
 					//if the new data is still open for bidding, only refresh when something has changed
 					if (!data.details.SessionIsConcluded && !data.details.CurrentBidIsWinner && (BiddingState.BiddingStateType)Enum.Parse(typeof(BiddingState.BiddingStateType), data.details.BiddingState) != BiddingState.BiddingStateType.Finished)
