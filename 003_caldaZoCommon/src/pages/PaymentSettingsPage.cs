@@ -218,6 +218,8 @@ namespace caldaZo.Common.pages
                             };
                             deleteButton.Clicked += async (sender, e) =>
                             {
+                                try
+                                {
                                 if (await DisplayAlert("Delete Confirmation", "Are you sure you want to delete this card?", "Delete Card", "Cancel"))
                                 {
                                     // Captures this card's pm, so the delete request sends the
@@ -239,6 +241,14 @@ namespace caldaZo.Common.pages
                                         await Application.Current.MainPage.DisplayAlert(AppResources.ErrorMessageTitle, AppResources.GeneralUnknownErrorMessage,
                                             AppResources.OkButtonText);
                                     }
+                                }
+                                }
+                                catch (Exception ex)
+                                {
+                                    App.GoogleAnalytics.SendException(ex);
+
+                                    await Application.Current.MainPage.DisplayAlert(AppResources.ErrorMessageTitle, AppResources.GeneralUnknownErrorMessage,
+                                        AppResources.OkButtonText);
                                 }
                             };
 
