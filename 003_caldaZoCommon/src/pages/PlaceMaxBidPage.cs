@@ -296,8 +296,8 @@ namespace caldaZo.Common.pages
                                                                       new Span { Text = " " + itemPage.details.CurrencyCode, TextColor = Color.LightGray },
                                                                       new Span { Text = " x " + totalQuantity.ToString() + " = ", FontAttributes = FontAttributes.Bold, FontSize = 18, TextColor = Color.Gray },
                                                                       totalAmountSpan } };
-                // The placeBid handler is also attached on each rebuild, so after several
-                // appearances one tap can trigger several submissions.
+                // The placeBid handler is detached before it is attached on each rebuild, so one
+                // tap sends one submission.
                 total.HorizontalTextAlignment = TextAlignment.Center;
                 total.HorizontalOptions = LayoutOptions.Center;
                 total.FontFamily = Constants.FontFamily;
@@ -372,7 +372,7 @@ namespace caldaZo.Common.pages
 
             // The limit block is shown only when a limit exists. The amount used is shown without
             // any null check.
-            if (itemPage.bidder.SpendingLimit.HasValue)
+            if (itemPage.bidder != null && itemPage.bidder.SpendingLimit.HasValue)
             {
                 contentStacklayout.Children.Add(new Label
                 {
@@ -407,8 +407,10 @@ namespace caldaZo.Common.pages
                 });
             }
 
+            this.placeBidButton.Clicked -= this.placeBid;
             this.placeBidButton.Clicked += this.placeBid;
 
+            this.mainStacklayout.Children.Clear();
             this.mainStacklayout.Children.Add(new ScrollView { Content = contentStacklayout, Padding = new Thickness(30, 0) });
         }
         
@@ -768,8 +770,8 @@ namespace caldaZo.Common.pages
         }
 
         /// <summary>
-        /// Makes the root layout visible again. Its old children are not cleared here, so a later
-        /// build appends below any earlier content.
+        /// Makes the root layout visible again. Its old children are not cleared here; a later
+        /// build clears them before adding the new form.
         /// </summary>
         private void reset()
         {
