@@ -269,7 +269,7 @@ namespace caldaZo.Common.pages
                     }
                     else
                     {
-                        nameParts = NameEntry.Text.Split(' ');
+                        nameParts = NameEntry.Text.Split(new[] {' '}, StringSplitOptions.RemoveEmptyEntries);
                         if (nameParts.Length < 2)
                         {
                             errorString = "Full Name must be 2 words separated by a space.";
@@ -326,8 +326,8 @@ namespace caldaZo.Common.pages
                             // account to the branded site the app is configured for.
                             var registerRequest = new Dictionary<string, object>
                             {
-                                {"FName", nameParts[0]},
-                                {"LName", nameParts[1]},
+                                {"FName", string.Join(" ", nameParts, 0, nameParts.Length - 1)},
+                                {"LName", nameParts[nameParts.Length - 1]},
                                 {"Email", EmailEntry.Text},
                                 {"Username", UsernameEntry.Text},
                                 {"Password", PasswordEntry.Text},
