@@ -336,6 +336,9 @@ namespace caldaZo.Common.pages
                     catch (Exception ex)
                     {
                         App.GoogleAnalytics.SendException(ex);
+                        _activityIndicator.IsVisible = false;
+                        SubmitButton.IsEnabled = true;
+                        await DisplayAlert(AppResources.ErrorMessageTitle, AppResources.GeneralUnknownErrorMessage, AppResources.OkButtonText);
                     }
                 };
 
@@ -454,7 +457,7 @@ namespace caldaZo.Common.pages
                         Settings.TransferToken = signinResponse.TransferToken;
                         ((MainPage)App.Current.MainPage).UpdateMasterDetailList();
                         await additionalCalls();
-                        if (Navigation.NavigationStack.Count > 0)
+                        if (Navigation.NavigationStack.Count > 1)
                         {
                             await Navigation.PopAsync();
                         }
