@@ -442,7 +442,18 @@ namespace caldaZo.Common.pages
 												FontFamily = Constants.FontFamily,
 												FontSize = Device.RuntimePlatform == "iOS" ? 13 : 14
 											},
-											verifyCellPhoneLabel,
+											new Label
+											{
+												Text = verifyCellPhoneLabel.Text,
+												TextColor = verifyCellPhoneLabel.TextColor,
+												HorizontalTextAlignment = TextAlignment.Center,
+												HorizontalOptions = LayoutOptions.Center,
+												WidthRequest = 250,
+												FontFamily = Constants.FontFamily,
+												FontSize = verifyCellPhoneLabel.FontSize,
+												IsVisible = verifyCellPhoneLabel.IsVisible,
+												GestureRecognizers = { new TapGestureRecognizer { Command = VerifyCellPhoneTapGesture.Command } }
+											},
 											SubscribedSmsSwitch
 										}
 									}
@@ -702,7 +713,17 @@ namespace caldaZo.Common.pages
 
 						// The dictionary keys must match the server's field names exactly. They
 						// mirror the RegistrantSiteProfilePublic properties read above.
-						var updateResponse = await Api.SendRequestAsync(HttpMethod.Put, App.ApplicationSetting.AppEndpoints.CommonAPI + Endpoints.Account_Subscriptions, json);
+						HttpResponseMessage updateResponse;
+						try
+						{
+							updateResponse = await Api.SendRequestAsync(HttpMethod.Put, App.ApplicationSetting.AppEndpoints.CommonAPI + Endpoints.Account_Subscriptions, json);
+						}
+						catch (Exception ex)
+						{
+							App.GoogleAnalytics.SendException(ex);
+							await DisplayAlert(AppResources.ErrorMessageTitle, AppResources.GeneralUnknownErrorMessage, AppResources.OkButtonText);
+							return;
+						}
 						// A failed save only shows an alert. The switches keep the user's choices,
 						// and nothing is reloaded, so they may no longer match the server.
 						if (updateResponse.IsSuccessStatusCode)
