@@ -55,6 +55,7 @@ namespace caldaZo
         private CancellationTokenSource countdownTokenSource;
         private CancellationTokenSource autoRefreshTokenSource;
         private MaintenanceBannerView maintenanceBannerView;
+        private SessionDetails latestSessionDetails;
         private ImageButton showFiltersButton = new ImageButton()
         {
             BackgroundColor = Color.ForestGreen,
@@ -200,6 +201,20 @@ namespace caldaZo
                     this.updateTopSection(loadedSessionDetails);
 
                     this.updateList(loadedSessionDetails.items);
+
+                    // A session first shown without items moves its top section onto the list once
+                    // items arrive.
+                    if (this.itemFlowListView.Parent == null && loadedSessionDetails.items.Count > 0
+                        && this.mainStacklayout.Children.OfType<ScrollView>().FirstOrDefault() is ScrollView emptyScrollView
+                        && emptyScrollView.Content is StackLayout emptyStack
+                        && emptyStack.Children.FirstOrDefault() is StackLayout topSectionStack)
+                    {
+                        emptyStack.Children.Remove(topSectionStack);
+                        this.mainStacklayout.Children.Remove(emptyScrollView);
+                        this.itemFlowListView.Header = new StackLayout() { HorizontalOptions = LayoutOptions.Center, WidthRequest = Xamarin.Forms.Application.Current.MainPage.Width, Children = { topSectionStack } };
+                        this.mainStacklayout.Children.Add(this.itemFlowListView);
+                        topSectionStack.Children.Add(this.noResults);
+                    }
                     // Hides "No Results" while items are hidden before the pre-auction period. If
                     // isNowBeforePreAuctionPeriod is null, the server's PreAuctionPeriodHidesItems
                     // decides: null with hides=true keeps the label hidden even with zero items.
@@ -637,6 +652,8 @@ namespace caldaZo
 
         private void updateTopSection(SessionDetails auctionSessionDetails)
         {
+            this.latestSessionDetails = auctionSessionDetails;
+
             // These controls are reused across refreshes, so every state starts hidden and only
             // the matching case shows its control again.
             this.topButton.IsVisible = false;
@@ -766,8 +783,9 @@ namespace caldaZo
 
         /// <summary>
         /// Runs once, on the first successful load. The click handlers and the cell template
-        /// capture this first auctionSessionDetails, so their approval status and NextPrevData do
-        /// not change on later refreshes. Any exception replaces the page with the error view.
+        /// capture this first auctionSessionDetails, so their NextPrevData does not change on later
+        /// refreshes; the approval status is read from the latest load. Any exception replaces the
+        /// page with the error view.
         /// </summary>
         private void buildUIElements(SessionDetails auctionSessionDetails)
         {
@@ -802,15 +820,15 @@ namespace caldaZo
                     // status launches live bidding in a browser.
                     if (await Settings.IsLoggedIn())
                     {
-                        if (auctionSessionDetails.auction.BidderApprovalStatus == BidderPublic.ApprovalStatusType.Denied)
+                        if (this.latestSessionDetails.auction.BidderApprovalStatus == BidderPublic.ApprovalStatusType.Denied)
                         {
                             await this.Navigation.PushAsync(new ShowMessagePage("Approval Denied", "You have been denied from bidding in this auction.", "The auctioneer has looked over your details and has decided to deny you from participating in this particular auction.\n\nNote that this denial is only for this specific auction, your ability to bid in other auctions isn't impacted.\n\nFor more information on the approval process for this auction and / or the reason you have been denied please contact the auctioneer directly."));
                         }
-                        else if (auctionSessionDetails.auction.BidderApprovalStatus == BidderPublic.ApprovalStatusType.Pending)
+                        else if (this.latestSessionDetails.auction.BidderApprovalStatus == BidderPublic.ApprovalStatusType.Pending)
                         {
                             await this.Navigation.PushAsync(new ShowMessagePage("Approval Pending", "Your approval to bid in this auction is currently pending.", "The auctioneer knows you want to bid, but they want to check your details first.\n\nAfter the auctioneer checks your submitted information they will either approve or deny your request to bid in this auction.You will be sent an email to notify you when you have been approved(or denied).\n\nThank you for your patience. ", auctionSessionDetails.auction.SessionID));
                         }
-                        else if (auctionSessionDetails.auction.BidderApprovalStatus == BidderPublic.ApprovalStatusType.CreditCardBlackListed)
+                        else if (this.latestSessionDetails.auction.BidderApprovalStatus == BidderPublic.ApprovalStatusType.CreditCardBlackListed)
                         {
                             await this.Navigation.PushAsync(new ShowMessagePage("Approval Denied", "You have been denied from bidding in this auction.", "The credit card that was used at signup has been used by a different user that was blocked by this auctioneer. If you think this is a mistake, please contact the support staff by calling 1-800-555-0100 and we will investigate and resolve this issue.\n\nThe ability and decision to approve or deny a bidder is soley up to the auctioneer.\n\nNote that this denial is only for this specific auctioneer. Your ability to bid in other auctions from other auctioneers isn't impacted."));
                         }
@@ -1109,8 +1127,8 @@ namespace caldaZo
                 });
 
                 // With items, the top section becomes the list header and "No Results" lives
-                // inside it. Without items, a static scroll view is shown and no list is added,
-                // while itemFlowListView still exists for later calls.
+                // inside it. Without items, a static scroll view is shown until a later load brings
+                // items.
                 if (auctionSessionDetails.items.Count > 0)
                 {
                     // The header width is fixed to the main page width at build time.
