@@ -200,10 +200,12 @@ namespace caldaZo.Common.pages
                     }
                     catch (Exception ex)
                     {
-                        // Exceptions from the click flow are only reported to analytics. The user
-                        // sees no alert for them.
+                        // Exceptions from the click flow are reported to analytics and the user
+                        // sees a general error alert.
                         App.GoogleAnalytics.SendException(ex);
+                        _activityIndicator.IsVisible = false;
                         submit.IsEnabled = true;
+                        await DisplayAlert(AppResources.ErrorMessageTitle, AppResources.GeneralUnknownErrorMessage, AppResources.OkButtonText);
                     }
                 };
 
