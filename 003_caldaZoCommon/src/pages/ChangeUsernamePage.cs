@@ -117,13 +117,13 @@ namespace caldaZo.Common.pages
                                 else
                                 {
                                     // A failed response is read as JSON with an ErrorMessage
-                                    // field. If parsing throws, the catch below logs it and no
-                                    // alert is shown.
+                                    // field. An empty body gives the general error; if parsing
+                                    // throws, the catch below logs it and shows the same.
                                     ChangeUsernameErrorResponse errorResponse = JsonConvert.DeserializeObject<ChangeUsernameErrorResponse>(await changeUsernameResponse.Content.ReadAsStringAsync());
 
                                     // The codes are matched exactly and are case-sensitive. Any
                                     // code not listed here gets the general unknown-error message.
-                                    switch (errorResponse.ErrorMessage)
+                                    switch (errorResponse?.ErrorMessage)
                                     {
                                         case "account.username-invalid":
                                             await DisplayAlert(AppResources.ErrorMessageTitle, "Username must be 3-20 characters, letter and numbers and not vulgar.", AppResources.OkButtonText);
@@ -165,9 +165,9 @@ namespace caldaZo.Common.pages
                     }
                     catch (Exception ex)
                     {
-                        // Exceptions are reported to analytics rather than shown, so the user sees
-                        // no message for them.
+                        // Exceptions are reported to analytics and the user sees a general error.
                         App.GoogleAnalytics.SendException(ex);
+                        await DisplayAlert(AppResources.ErrorMessageTitle, AppResources.GeneralUnknownErrorMessage, AppResources.OkButtonText);
                     }
                     finally
                     {
