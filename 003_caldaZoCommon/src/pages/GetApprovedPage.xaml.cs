@@ -650,9 +650,8 @@ namespace caldaZo.Common.pages
                 bidderData.Bidder.SettlingAgentContactPhone = this.settlingAgentPhoneEntry.Entry.Text;
             }
 
-            // The membership ID is sent whenever a membership explanation exists, even where
-            // SignUpRequiresMembershipID is off.
-            if (!getApprovedData.AuctionApproval.UserIsVIP && !string.IsNullOrWhiteSpace(getApprovedData.AuctionApproval.SignUpMembershipExplanation))
+            // The membership ID is sent whenever it is required or a membership explanation exists.
+            if (!getApprovedData.AuctionApproval.UserIsVIP && (getApprovedData.AuctionApproval.SignUpRequiresMembershipID || !string.IsNullOrWhiteSpace(getApprovedData.AuctionApproval.SignUpMembershipExplanation)))
             {
                 bidderData.Bidder.ExternalMembershipID = this.membershipIdEntry.Entry.Text;
             }
