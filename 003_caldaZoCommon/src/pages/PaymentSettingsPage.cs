@@ -70,8 +70,9 @@ namespace caldaZo.Common.pages
         }
 
         /// <summary>
-        /// Returns true only when the response succeeds and deserializes to a non-null object. Any
-        /// exception is reported, clears paymentSettingsObj and returns false.
+        /// Returns true only when the response succeeds and deserializes to a non-null object. A
+        /// failed status or an exception (which is reported) clears paymentSettingsObj and returns
+        /// false.
         /// </summary>
         private async Task<bool> LoadData()
         {
@@ -91,6 +92,8 @@ namespace caldaZo.Common.pages
 
                     return paymentSettingsObj != null;
                 }
+
+                paymentSettingsObj = null;
 
                 return false;
             }
