@@ -235,6 +235,13 @@ namespace caldaZo.Tests
             Ui.WaitFor(() => Ui.Top is caldaZo.SessionListPage && Settings.LoginUsername == "carol.j", "signed in as the new account");
             Ui.WaitFor(() => App.MasterPageAccountList.Any(i => i.TargetType == typeof(SignOutPage)));
             Accounts.SignOut();
+
+            // a full name of three words: the last is the surname
+            OpenRegisterPage();
+            Assert.StartsWith("Congratulations: ", Register("Mary Ann Lee", "mary.lee", "mary@example.com", "Mary-Pass6", "Mary-Pass6"));
+            lock (app.Store.Sync) Assert.Equal(("Mary Ann", "Lee"), (app.Store.FindUser("mary.lee").FName, app.Store.FindUser("mary.lee").LName));
+            Ui.WaitFor(() => Ui.Top is SignInPage);
+            Ui.Main.NavigateTo(typeof(caldaZo.SessionListPage));
         }
 
         [Fact]

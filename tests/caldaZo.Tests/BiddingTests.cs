@@ -261,6 +261,7 @@ namespace caldaZo.Tests
             FormsHost.Init();
             using (SignedIn("alice", "Alice-Pass1"))
             {
+                int events = MainActivity.Shown.Count(l => l.Contains("User Placed Bid"));
                 PlaceMaxBid(10004, "60", () =>
                 {
                     var text = Ui.Text(Ui.Top);
@@ -269,8 +270,20 @@ namespace caldaZo.Tests
                     Assert.Contains("Handling Fee: 5.00 CAD", text);
                     Assert.Contains("The buyer's premium & other applicable fees, taxes, & shipping costs are added after the item is sold.", text);
                     Assert.Contains("Your Approved Spending Limit: 5,000.00 CAD", text);
+
+                    // the page appears again, as on return from another page: the form is built anew, once
+                    var confirm = Ui.Top;
+                    var amount = Ui.All<Entry>(confirm).First(e => e.Text == "60.00");
+                    amount.Text = "65";
+                    confirm.Navigation.PushAsync(new ContentPage());
+                    Ui.WaitFor(() => Ui.Top != confirm);
+                    confirm.Navigation.PopAsync();
+                    Ui.WaitFor(() => Ui.Top == confirm && amount.Text == "60.00", "the form built again");
+                    Assert.Single(Ui.All<Label>(confirm), l => l.Text == "Confirm Bid");
                 });
                 WaitShows("Bid placed successfully");
+                Ui.Settle();
+                Assert.Equal(events + 1, MainActivity.Shown.Count(l => l.Contains("User Placed Bid"))); // one tap, one bid
                 Assert.Contains("You are currently winning the item at 40.00 CAD", Ui.Text(Ui.Top));
                 Assert.Contains("Your Maximum Bid: 60.00", Ui.Text(Ui.Top));
                 lock (app.Store.Sync) Assert.Equal(60m, app.Store.UsersMaxBid(U("alice"), app.Store.Item(10004)));

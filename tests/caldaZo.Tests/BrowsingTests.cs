@@ -367,6 +367,12 @@ namespace caldaZo.Tests
                 query.Text = "chair";
                 query.SendCompleted();
                 Ui.WaitFor(() => Ui.Top == page && Lots(page) == "3,7,8,9", "the session's chairs");
+
+                // Find Lot after a search looks in the whole session, as return in its entry does
+                filters = OpenFilters<ItemFiltersView>(page);
+                Ui.All<LabelEntry>(filters).First(e => e.LabelText == "Find By Lot").Entry.Text = "12";
+                Ui.Button(filters, "Find Lot").SendClicked();
+                Ui.WaitFor(() => Ui.Top == page && Lots(page) == "10,11,12,13,14", "the page of lot 12");
             }
             finally { remove(); Settings.ItemSortOrder = saved; }
             Home();
@@ -381,6 +387,21 @@ namespace caldaZo.Tests
             Ui.WaitFor(() => Ui.Top is SessionItemListPage p && Ui.Text(p).Contains("Auction items coming soon!"), "the coming-soon notice");
             Assert.Contains("Bidding will open at ", Ui.Text(Ui.Top));
             Assert.Empty(Rows(Ui.Top));
+
+            // the items are released: the page shows them when it appears again
+            var page = Ui.Top;
+            var session = Locked(s => s.Sessions.First(x => x.Title == "Fine Art - Live Webcast"));
+            int? period = session.PreAuctionPeriod;
+            Locked(s => session.PreAuctionPeriod = null);
+            try
+            {
+                page.Navigation.PushAsync(new ContentPage());
+                Ui.WaitFor(() => Ui.Top != page);
+                page.Navigation.PopAsync();
+                Ui.WaitFor(() => Ui.Top == page && Rows(page).Count > 0, "the released items");
+                Assert.DoesNotContain("Auction items coming soon!", Ui.Text(page));
+            }
+            finally { Locked(s => session.PreAuctionPeriod = period); }
             Home();
         }
 
