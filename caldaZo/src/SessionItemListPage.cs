@@ -136,14 +136,14 @@ namespace caldaZo
 		ItemListerPublic lastLoadedItem = null;
       	public ItemListerPublic LastSelectedItem = null;
 
-		AuctionSessionPublicMinimal AssObj { get; set; }
+		AuctionSessionPublicMinimal Session { get; set; }
 
 		SessionDetails latestSessionDetails = null;
 
-		public SessionItemListPage(AuctionSessionPublicMinimal ass)
+		public SessionItemListPage(AuctionSessionPublicMinimal session)
 		{
-			AssObj = ass;
-			Title = AssObj.SessionTitle;
+			Session = session;
+			Title = Session.SessionTitle;
 			ToolbarItems.Add(new ToolbarItem("Menu", "", () => { ((MainPage)Xamarin.Forms.Application.Current.MainPage).IsPresented = true; }));
 			errorView = new ErrorView(this);
 
@@ -152,7 +152,7 @@ namespace caldaZo
 
 			// A default sort is chosen only while no sort order has been picked (-1), and only for
 			// timed bidding. Enum.Parse throws if BiddingState is not a member name.
-			if(Settings.ItemSortOrder == -1 && (BiddingStateType)Enum.Parse(typeof(BiddingStateType), ass.BiddingState) == BiddingStateType.TimedBidding)
+			if(Settings.ItemSortOrder == -1 && (BiddingStateType)Enum.Parse(typeof(BiddingStateType), session.BiddingState) == BiddingStateType.TimedBidding)
 				Settings.ItemSortOrder = (int)ItemsListSortOrder.SortByBidCount;
 		}
 
@@ -432,7 +432,7 @@ namespace caldaZo
 					string url = App.ApplicationSetting.AppEndpoints.CommonAPI + Endpoints.Items_FindByLot;
 
 					Dictionary<string, object> parameters = new Dictionary<string, object>();
-					parameters.Add("aus", AssObj.SessionID);
+					parameters.Add("aus", Session.SessionID);
 					parameters.Add("ps", perPage);
 					parameters.Add("lot", lotQuery);
 					parameters.Add("so", (ItemsListSortOrder)Settings.ItemSortOrder);
@@ -494,10 +494,10 @@ namespace caldaZo
 					HttpResponseMessage response = null;
 
 					HttpMethod method = HttpMethod.Get;
-					string url = App.ApplicationSetting.AppEndpoints.CommonAPI + Endpoints.Auctions_GetSessionItemList.Replace("{{auctionID}}", AssObj.AuctionID.ToString());
+					string url = App.ApplicationSetting.AppEndpoints.CommonAPI + Endpoints.Auctions_GetSessionItemList.Replace("{{auctionID}}", Session.AuctionID.ToString());
 
 					Dictionary<string, object> parameters = new Dictionary<string, object>();
-					parameters.Add("sessionId", AssObj.SessionID);
+					parameters.Add("sessionId", Session.SessionID);
 					parameters.Add("p", string.IsNullOrWhiteSpace(searchQuery) ? page : 1); // When in search mode we always want to reset back to the beginning.
 					parameters.Add("ps", string.IsNullOrWhiteSpace(searchQuery) ? perPage : 1); // When in search mode we always want to reset back to the beginning.
 					parameters.Add("so", (ItemsListSortOrder)Settings.ItemSortOrder);
@@ -518,12 +518,12 @@ namespace caldaZo
 						// items and count are replaced by the search result.
 						if(!string.IsNullOrWhiteSpace(searchQuery))
 						{
-							App.GoogleAnalytics.SendEvent("SessionItemList - Items Searched", new Dictionary<string, string>() { { "Query Text", searchQuery }, { "SessionID", AssObj.SessionID.ToString() } });
+							App.GoogleAnalytics.SendEvent("SessionItemList - Items Searched", new Dictionary<string, string>() { { "Query Text", searchQuery }, { "SessionID", Session.SessionID.ToString() } });
 
 							url = App.ApplicationSetting.AppEndpoints.CommonAPI + Endpoints.CloudSearch_Items;
 
 							parameters = new Dictionary<string, object>();
-							parameters.Add("asi", AssObj.SessionID);
+							parameters.Add("asi", Session.SessionID);
 							parameters.Add("p", page);
 							parameters.Add("ps", perPage);
 							parameters.Add("so", (ItemsListSortOrder)Settings.ItemSortOrder);

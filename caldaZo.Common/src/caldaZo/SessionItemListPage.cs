@@ -68,11 +68,11 @@ namespace caldaZo
         /// The session's BiddingState string must name a BiddingStateType member, or Enum.Parse
         /// throws.
         /// </summary>
-        public SessionItemListPage(AuctionSessionPublicMinimal ass)
+        public SessionItemListPage(AuctionSessionPublicMinimal session)
         {
-            this.AssObj = ass;
+            this.Session = session;
 
-            this.Title = this.AssObj.SessionTitle;
+            this.Title = this.Session.SessionTitle;
             this.ToolbarItems.Add(new ToolbarItem("Menu", string.Empty, () => { ((MainPage)Xamarin.Forms.Application.Current.MainPage).IsPresented = true; }));
             this.errorView = new ErrorView(this);
 
@@ -81,14 +81,14 @@ namespace caldaZo
             this.Content = this.mainRelativeLayout;
 
             // If first time opening a timed auction then sort items by time left
-            if (Settings.ItemSortOrder == -1 && (BiddingStateType)Enum.Parse(typeof(BiddingStateType), ass.BiddingState) == BiddingStateType.TimedBidding)
+            if (Settings.ItemSortOrder == -1 && (BiddingStateType)Enum.Parse(typeof(BiddingStateType), session.BiddingState) == BiddingStateType.TimedBidding)
             {
                 Settings.ItemSortOrder = (int)ItemsListSortOrder.TimeLeftOpenFirst;
             }
         }
 
         // Define private properties used on this page
-        private AuctionSessionPublicMinimal AssObj { get; set; }
+        private AuctionSessionPublicMinimal Session { get; set; }
 
         private Button topButton = new Button()
         {
@@ -394,9 +394,9 @@ namespace caldaZo
                                 {
                                     // Inserting at increasing indexes keeps the server order above
                                     // the existing rows.
-                                    for (int stx = 0; stx < auctionSessionDetails.items.Count; stx++)
+                                    for (int index = 0; index < auctionSessionDetails.items.Count; index++)
                                     {
-                                        this.flvItems.Insert(stx, auctionSessionDetails.items[stx]);
+                                        this.flvItems.Insert(index, auctionSessionDetails.items[index]);
                                     }
 
                                     // Scroll back to the row that triggered the load, so
@@ -495,7 +495,7 @@ namespace caldaZo
                     System.Net.Http.HttpMethod.Get,
                     App.ApplicationSetting.AppEndpoints.CommonAPI + Endpoints.Items_FindByLot,
                     new Dictionary<string, object>() {
-                    { "aus", this.AssObj.SessionID },
+                    { "aus", this.Session.SessionID },
                     { "ps", this.perPage },
                     { "lot", this.lotQuery },
                     { "so", (ItemsListSortOrder)Settings.ItemSortOrder }
@@ -549,9 +549,9 @@ namespace caldaZo
 
                 var response = await Api.SendRequestAsync(
                     System.Net.Http.HttpMethod.Get,
-                    App.ApplicationSetting.AppEndpoints.CommonAPI + Endpoints.Auctions_GetSessionItemList.Replace("{{auctionID}}", this.AssObj.AuctionID.ToString()),
+                    App.ApplicationSetting.AppEndpoints.CommonAPI + Endpoints.Auctions_GetSessionItemList.Replace("{{auctionID}}", this.Session.AuctionID.ToString()),
                     new Dictionary<string, object>() {
-                    { "sessionId", this.AssObj.SessionID },
+                    { "sessionId", this.Session.SessionID },
                     { "p", string.IsNullOrWhiteSpace(this.searchQuery) ? this.page : 1 },
                     { "ps", string.IsNullOrWhiteSpace(this.searchQuery) ? this.perPage : 1 },
                     { "so", (ItemsListSortOrder)Settings.ItemSortOrder },
@@ -580,13 +580,13 @@ namespace caldaZo
                     // If doing a keyword search then return those results instead
                     if (!string.IsNullOrWhiteSpace(this.searchQuery))
                     {
-                        App.GoogleAnalytics.SendEvent("SessionItemList - Items Searched", new Dictionary<string, string>() { { "Query Text", this.searchQuery }, { "SessionID", this.AssObj.SessionID.ToString() } });
+                        App.GoogleAnalytics.SendEvent("SessionItemList - Items Searched", new Dictionary<string, string>() { { "Query Text", this.searchQuery }, { "SessionID", this.Session.SessionID.ToString() } });
 
                         var searchResponse = await Api.SendRequestAsync(
                                 System.Net.Http.HttpMethod.Get,
                                 App.ApplicationSetting.AppEndpoints.CommonAPI + Endpoints.CloudSearch_Items,
                                 new Dictionary<string, object>() {
-                                { "asi", this.AssObj.SessionID },
+                                { "asi", this.Session.SessionID },
                                 { "p", this.page },
                                 { "ps", this.perPage },
                                 { "so", (ItemsListSortOrder)Settings.ItemSortOrder },

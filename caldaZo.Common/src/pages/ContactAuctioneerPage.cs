@@ -61,12 +61,12 @@ namespace caldaZo.Common.pages
                 var margin0 = new Thickness(0, 5, 0, 0);
                 
                 
-                var MContent = new StackLayout() { Margin = 30 };
+                var formStack = new StackLayout() { Margin = 30 };
 
                
 
-                MContent.Children.Add(new Label() { Text = "Contact Auctioneer", FontSize = 25, HorizontalTextAlignment = TextAlignment.Center, Margin = new Thickness(0, 0, 0, 5), FontFamily = Constants.FontFamily });
-                MContent.Children.Add(new Label() { Text = auctioneerName, FontSize = 15, HorizontalTextAlignment = TextAlignment.Center, Margin = new Thickness(0, 0, 0, 20), FontFamily = Constants.FontFamily });
+                formStack.Children.Add(new Label() { Text = "Contact Auctioneer", FontSize = 25, HorizontalTextAlignment = TextAlignment.Center, Margin = new Thickness(0, 0, 0, 5), FontFamily = Constants.FontFamily });
+                formStack.Children.Add(new Label() { Text = auctioneerName, FontSize = 15, HorizontalTextAlignment = TextAlignment.Center, Margin = new Thickness(0, 0, 0, 20), FontFamily = Constants.FontFamily });
 
                 //init custom views
 
@@ -84,7 +84,7 @@ namespace caldaZo.Common.pages
 
                 };
 
-                MContent.Children.Add(nameEntry);
+                formStack.Children.Add(nameEntry);
                 var phoneEntry = new BaseEntry()
                 {
                     Placeholder = "Your Phone",
@@ -98,7 +98,7 @@ namespace caldaZo.Common.pages
                 // Next entry, so its Completed event moves focus to the message editor instead.
                 nameEntry.Next = phoneEntry;
 
-                MContent.Children.Add(phoneEntry);
+                formStack.Children.Add(phoneEntry);
                 var emailEntry = new BaseEntry()
                 {
                     Placeholder = "Email",
@@ -110,12 +110,12 @@ namespace caldaZo.Common.pages
                 };
                 phoneEntry.Next = emailEntry;
 
-                MContent.Children.Add(emailEntry);
+                formStack.Children.Add(emailEntry);
 
 
 
                 // The label font is one point smaller on iOS than on other platforms.
-                MContent.Children.Add(new Label() { Text = "Message", FontSize = Device.RuntimePlatform == Device.iOS ? 13 : 14, Margin = margin0, HorizontalTextAlignment = TextAlignment.Start, HorizontalOptions = LayoutOptions.Center, WidthRequest = 250, FontFamily = Constants.FontFamily });
+                formStack.Children.Add(new Label() { Text = "Message", FontSize = Device.RuntimePlatform == Device.iOS ? 13 : 14, Margin = margin0, HorizontalTextAlignment = TextAlignment.Start, HorizontalOptions = LayoutOptions.Center, WidthRequest = 250, FontFamily = Constants.FontFamily });
 
 
 
@@ -136,7 +136,7 @@ namespace caldaZo.Common.pages
                 emailEntry.Completed += (s, e) => messageEntry.Focus();
                 // The editor sits inside a grey stack with one unit of padding, which draws a thin
                 // border around it.
-                MContent.Children.Add(new StackLayout()
+                formStack.Children.Add(new StackLayout()
                 {   BackgroundColor=Color.FromHex(Constants.Color_LightGray),
                     
                     Padding=1, 
@@ -174,7 +174,7 @@ namespace caldaZo.Common.pages
 
 
 
-                MContent.Children.Add(submitButton);
+                formStack.Children.Add(submitButton);
 
 
 
@@ -189,18 +189,18 @@ namespace caldaZo.Common.pages
                             // is enabled again below once validation fails, the server answers, or
                             // the request throws.
                             submitButton.IsEnabled = false;
-                            bool OK = true;
+                            bool isValid = true;
                             string message = "";
                             // All four checks run, not just the first that fails, so the user sees
                             // every missing field in one alert. Whitespace-only input counts as
                             // missing.
-                            if (string.IsNullOrWhiteSpace(nameEntry.Text)) { OK = false; message += "Name required.\n"; }
-                            if (string.IsNullOrWhiteSpace(phoneEntry.Text)) { OK = false; message += "Phone required.\n"; }
-                            if (string.IsNullOrWhiteSpace(emailEntry.Text)) { OK = false; message += "Email required.\n"; }
-                            if (string.IsNullOrWhiteSpace(messageEntry.Text)) { OK = false; message += "Message required.\n"; }
+                            if (string.IsNullOrWhiteSpace(nameEntry.Text)) { isValid = false; message += "Name required.\n"; }
+                            if (string.IsNullOrWhiteSpace(phoneEntry.Text)) { isValid = false; message += "Phone required.\n"; }
+                            if (string.IsNullOrWhiteSpace(emailEntry.Text)) { isValid = false; message += "Email required.\n"; }
+                            if (string.IsNullOrWhiteSpace(messageEntry.Text)) { isValid = false; message += "Message required.\n"; }
 
 
-                            if (OK)
+                            if (isValid)
                             {
 
                                 // Text values are trimmed before sending. They cannot be null
@@ -300,7 +300,7 @@ namespace caldaZo.Common.pages
                 // indicator. If building the form throws, that first content stays on screen.
                 _mainStacklayout.Children.Clear();
                 _mainStacklayout.Children.Add(_activityIndicator);
-                _mainStacklayout.Children.Add(new ScrollView() { Content = MContent });
+                _mainStacklayout.Children.Add(new ScrollView() { Content = formStack });
 
             }
             catch (Exception exc)

@@ -162,7 +162,7 @@ namespace caldaZo.Common.pages
                 PasswordEntry.Next = ConfirmPasswordEntry;
                 ConfirmPasswordEntry.TextChanged += (sender, e) => { _confirmPassword = e.NewTextValue; };
 
-                var sw = new Switch
+                var newsletterSwitch = new Switch
                 {
                     VerticalOptions = LayoutOptions.Start,
                     IsToggled = true
@@ -172,7 +172,7 @@ namespace caldaZo.Common.pages
                 {
                     Children =
                     {
-                        sw,
+                        newsletterSwitch,
                         new Label
                         {
                             Text = "Keep me updated by email!",
@@ -190,7 +190,7 @@ namespace caldaZo.Common.pages
                     HorizontalOptions = LayoutOptions.Center
                 });
 
-                var clickBtn = new Span
+                var userAgreementLink = new Span
                 {
                     Text = "User Agreement and Privacy Policy",
                     TextColor = Color.FromHex(Constants.Color_Blue),
@@ -229,7 +229,7 @@ namespace caldaZo.Common.pages
                                 FontSize = Device.RuntimePlatform == "iOS" ? 13 : 14,
                                 TextColor = Color.Black
                             },
-                            clickBtn
+                            userAgreementLink
                         }
                     },
                     HorizontalTextAlignment = TextAlignment.Center,
@@ -501,7 +501,7 @@ namespace caldaZo.Common.pages
                 };
                 formLayout.Children.Add(RegisterButton);
 
-                var loginClick = new Label
+                var signInLink = new Label
                 {
                     Text = "Click here",
                     FontFamily = Constants.FontFamily,
@@ -533,7 +533,7 @@ namespace caldaZo.Common.pages
                             FontFamily = Constants.FontFamily,
                             FontSize = Device.RuntimePlatform == "iOS" ? 13 : 14
                         },
-                        loginClick
+                        signInLink
                     },
                     Orientation = StackOrientation.Horizontal,
                     WidthRequest = 250,

@@ -7,7 +7,7 @@ namespace caldaZo.Common.pages
     {
         #region FIELDS / PROPERTIES
 
-        const int AUTO_REFRESH_INTERVAL_SECONDS = 20;
+        const int ITEMS_PER_PAGE = 20;
 
         System.Collections.ObjectModel.ObservableCollection<library.models.pub.ItemListerPublic> flvItems = new System.Collections.ObjectModel.ObservableCollection<library.models.pub.ItemListerPublic>();
         CloudsearchFilters filtersObj;
@@ -19,10 +19,7 @@ namespace caldaZo.Common.pages
         /// </summary>
         System.Collections.Generic.List<int> pagesLoaded = new System.Collections.Generic.List<int>();
         int page = 1;
-        /// <summary>
-        /// perPage reuses the auto-refresh constant, so the page size is 20 items.
-        /// </summary>
-        int perPage = AUTO_REFRESH_INTERVAL_SECONDS;
+        int perPage = ITEMS_PER_PAGE;
         int sortOrder;
         int? categoryID;
         int? countryLocationID;

@@ -21,7 +21,7 @@ namespace caldaZo.pages
 {
     public class SearchPage : ContentPageExtendedView
     {
-        const int AUTO_REFRESH_INTERVAL_SECONDS = 20;
+        const int ITEMS_PER_PAGE = 20;
         //UI Components
         StackLayout mainStacklayout;
         ErrorView errorView;
@@ -61,7 +61,7 @@ namespace caldaZo.pages
         /// perPage takes the value 20 from that constant. Page n covers items (n − 1) × 20 + 1 to n
         /// × 20.
         /// </summary>
-        int page = 1, perPage = AUTO_REFRESH_INTERVAL_SECONDS, sortOrder;
+        int page = 1, perPage = ITEMS_PER_PAGE, sortOrder;
         Nullable<int> categoryID, countryLocationID, auctionSessionTypeID, auctioneerID;
         bool isCurrent = true, exactKeywords;
         #region New Methods
