@@ -1393,7 +1393,7 @@ namespace caldaZo.Common.pages
                     
                     #endregion
                     
-					((Layout<View>)this._mainStacklayout).Children.Clear();
+					this._mainStacklayout.Children.Clear();
 					// The banner view is created once and reused on each rebuild.
 					if (App.MaintenanceMode.UpComming)
 					{
@@ -1401,7 +1401,7 @@ namespace caldaZo.Common.pages
 						{
 							maintenanceBannerView = new MaintenanceBannerView();
 						}
-						((Layout<View>)this._mainStacklayout).Children.Add(maintenanceBannerView);
+						this._mainStacklayout.Children.Add(maintenanceBannerView);
 					}
 
 					var scrollView = new ScrollView
@@ -1422,7 +1422,7 @@ namespace caldaZo.Common.pages
                     pullToRefresh.SetBinding(PullToRefreshLayout.IsRefreshingProperty, "IsBusy", BindingMode.OneWay);
 					pullToRefresh.SetBinding(PullToRefreshLayout.RefreshCommandProperty, "RefreshCommand");
 
-					((Layout<View>)this._mainStacklayout).Children.Add(pullToRefresh);
+					this._mainStacklayout.Children.Add(pullToRefresh);
 
                     //only refresh if the session isn't 100% locked
                     if( !(item.details.SessionIsConcluded 

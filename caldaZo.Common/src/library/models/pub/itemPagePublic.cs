@@ -206,7 +206,7 @@ namespace caldaZo.Common.library.models.pub
         {
             get
             {
-                var preAuctionPeriod = ((Double)((int)PreAuctionPeriod.GetValueOrDefault())) * -1;
+                var preAuctionPeriod = ((Double)PreAuctionPeriod.GetValueOrDefault()) * -1;
                 return SessionDateLocal.AddSeconds(preAuctionPeriod);
             }
         }
