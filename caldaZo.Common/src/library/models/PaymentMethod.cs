@@ -1,4 +1,4 @@
-namespace caldaZo.library.models
+namespace caldaZo.Common.library.models
 {
     /// <summary>
     /// ApplyRegEx and ApplyLUHNFormula are only carried here. No check runs in this class.
