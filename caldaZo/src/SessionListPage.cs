@@ -110,11 +110,11 @@ namespace caldaZo
 
         async Task initialize()
         {
-            // The version is checked once per app run. A failed check puts a fresh ErrorView in
-            // place of the page content, and it is not the shared errorView.
+            // The version is checked once per app run. A failed check puts the shared errorView in
+            // place of the page content, so the next appearance restores the main layout.
             if (!App.VersionChecked && !await library.logic.Api.CheckVersion())
             {
-                Content = new ErrorView(this);
+                Content = errorView;
                 return;
             }
             else
@@ -341,10 +341,9 @@ namespace caldaZo
         async Task<bool> canExecute()
         {
             var retries = 0;
-            // Waits up to three times 200 ms (about 0.6 s) for an in-flight load to finish. If it
-            // is still busy after that, the caller gets null instead of running a second request
-            // at the same time.
-            while (isLoading && retries < 3)
+            // Waits for an in-flight load to finish, checking every 200 ms, so a refresh or an
+            // appearance during a slow page load waits for it instead of failing.
+            while (isLoading)
             {
                 await Task.Delay(200);
                 retries++;
@@ -428,7 +427,8 @@ namespace caldaZo
                 }
 
                 var result = await loadData();
-                if (result == null)
+                // An empty list was reset during the load; the reload that follows fills it.
+                if (result == null || sessionsList.Count == 0)
                 {
                     return;
                 }
@@ -452,7 +452,7 @@ namespace caldaZo
                 if (page > 0)
                 {
                     var result = await loadData();
-                    if (result == null)
+                    if (result == null || sessionsList.Count == 0)
                     {
                         return;
                     }

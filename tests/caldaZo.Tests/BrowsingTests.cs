@@ -181,7 +181,27 @@ namespace caldaZo.Tests
             {
                 int total = Locked(s => s.Sessions.Count(x => !s.IsConcluded(x)));
                 var page = Sessions();
-                Assert.Equal(10, Titles(page).Count);
+                var firstPage = Titles(page);
+                Assert.Equal(10, firstPage.Count);
+
+                // a pull to refresh while page 2 is slow to come waits for it, then shows page 1 alone
+                // (a brand without the city list, so that page 2's own request is the slow one)
+                App.ApplicationSetting.AppBranded.AuctionCityFilter = false;
+                System.Threading.Monitor.Enter(store.Sync);
+                try
+                {
+                    Appear(SessionList(page), 9);
+                    SessionList(page).RefreshCommand.Execute(null);
+                    Ui.Settle(1000);
+                }
+                finally
+                {
+                    System.Threading.Monitor.Exit(store.Sync);
+                    App.ApplicationSetting.AppBranded.AuctionCityFilter = true;
+                }
+                Ui.WaitFor(() => !(page.Content is ErrorView) && Titles(page).Count == 10, "page 1 after the refresh");
+                Ui.Settle();
+                Assert.Equal(firstPage, Titles(page));
 
                 Appear(SessionList(page), 9); // the last row: page 2 follows
                 Ui.WaitFor(() => Titles(page).Count == total, "page 2");

@@ -124,15 +124,14 @@ namespace caldaZo
         }
 
         /// <summary>
-        /// Lets a caller wait for a running load to finish, checking up to three times with 200 ms
-        /// between checks (about 600 ms in all). It returns false if the load is still running
-        /// after that.
+        /// Lets a caller wait for a running load to finish, checking every 200 ms, so a refresh or
+        /// an appearance during a slow page load waits for it instead of failing.
         /// </summary>
         async System.Threading.Tasks.Task<bool> canExecute()
         {
             if (isLoading)
             {
-                for (int retryCount = 0; isLoading && retryCount < 3; retryCount++)
+                while (isLoading)
                 {
                     await System.Threading.Tasks.Task.Delay(System.TimeSpan.FromMilliseconds(200));
                 }
@@ -145,8 +144,8 @@ namespace caldaZo
         }
 
         /// <summary>
-        /// Fetches the page in `page` using the current filters. It returns null if a load stays
-        /// busy, the request fails, or an exception is thrown. isLoading is always cleared in
+        /// Fetches the page in `page` using the current filters, after any running load. It returns
+        /// null if the request fails or an exception is thrown. isLoading is always cleared in
         /// finally.
         /// </summary>
         async System.Threading.Tasks.Task<SessionList> loadData()
@@ -422,7 +421,8 @@ namespace caldaZo
                     if (!pagesLoaded.Contains(page))
                     {
                         SessionList sessionObj = await loadData();
-                        if (sessionObj != null)
+                        // An empty list was reset during the load; the reload that follows fills it.
+                        if (sessionObj != null && sessionsList.Count > 0)
                         {
                             foreach (var s in sessionObj.sessions)
                             {
@@ -442,7 +442,7 @@ namespace caldaZo
                     if (page > 0)
                     {
                         SessionList sessionObj = await loadData();
-                        if (sessionObj != null)
+                        if (sessionObj != null && sessionsList.Count > 0)
                         {
                             for (int i = 0; i < sessionObj.sessions.Count; i++)
                             {

@@ -335,6 +335,7 @@ namespace caldaZo.pages
                     if (response.IsSuccessStatusCode)
                     {
                         var bookmarkedItems = JsonConvert.DeserializeObject<BookmarkedItemsObj>(await response.Content.ReadAsStringAsync());
+                        availableItemsCount = bookmarkedItems.availableItemsCount;
 
                         // Set the page of each unit to what was loaded from the API so we can use it later in the LoadMore action
                         if (bookmarkedItems.bookmarkedItems != null && bookmarkedItems.bookmarkedItems.Count > 0)
