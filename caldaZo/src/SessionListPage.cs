@@ -340,17 +340,11 @@ namespace caldaZo
 
         async Task<bool> canExecute()
         {
-            var retries = 0;
             // Waits for an in-flight load to finish, checking every 200 ms, so a refresh or an
             // appearance during a slow page load waits for it instead of failing.
             while (isLoading)
             {
                 await Task.Delay(200);
-                retries++;
-            }
-            if (isLoading)
-            {
-                return false;
             }
 
             return true;

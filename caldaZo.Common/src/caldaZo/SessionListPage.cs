@@ -129,16 +129,9 @@ namespace caldaZo
         /// </summary>
         async System.Threading.Tasks.Task<bool> canExecute()
         {
-            if (isLoading)
+            while (isLoading)
             {
-                while (isLoading)
-                {
-                    await System.Threading.Tasks.Task.Delay(System.TimeSpan.FromMilliseconds(200));
-                }
-                if (isLoading)
-                {
-                    return false;
-                }
+                await System.Threading.Tasks.Task.Delay(System.TimeSpan.FromMilliseconds(200));
             }
             return true;
         }
